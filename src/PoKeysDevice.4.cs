@@ -621,11 +621,11 @@ namespace PoKeysDevice_DLL
                     //PoKeys57 device
                     if (GetCurrentDeviceConnectionType() == ePoKeysDeviceConnectionType.NetworkDevice)
                     {
-                        deviceData.HWtype = (int)eDeviceTypes.PK57eth; //PoKeys57E
+                        deviceData.HWtype = (int)eDeviceTypes.PoKeys57E; //PoKeys57E
                     }
                     else
                     {
-                        deviceData.HWtype = (int)eDeviceTypes.PK57; //PoKeys57U
+                        deviceData.HWtype = (int)eDeviceTypes.PoKeys57U; //PoKeys57U
                     }
 
                     //decode firmware type from FWversionMajor

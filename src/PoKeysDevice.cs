@@ -42,6 +42,9 @@ namespace PoKeysDevice_DLL
         //we want to use different ID in different instances of the DLL
         //with PoKeysLib, it could be required to manage more than one board at a time
         private int myClassID = 0;
+        private static int classID = 0;
+        // guards dll_log.txt, which all instances append to
+        private static ReaderWriterLock locker = new ReaderWriterLock();
 
         /// <summary>
         /// terminate next USB operation due to error detection

@@ -48,7 +48,7 @@ namespace PoKeysDevice_DLL
             int i;
 
             // part 1 - device data
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_DEVICEPARAM) > 0)
+            if ((command & ePoKeysDLLOperations.GetDeviceData) > 0)
             {
                 result &= (GetUserID(ref devStat.DeviceData.UserID));
                 result &= (GetDeviceIDEx(ref devStat.DeviceData.SerialNumber, ref devStat.DeviceData.FirmwareVersionMajor, ref devStat.DeviceData.FirmwareVersionMinor));
@@ -58,7 +58,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.1 - pins configuration
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_PINSCONF) > 0)
+            if ((command & ePoKeysDLLOperations.GetPinConfiguration) > 0)
             {
                 byte[] tempP = new byte[64];
                 byte[] tempC = new byte[64];
@@ -124,7 +124,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.1.1 - pins configuration write
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_WRITE_PINSCONF) > 0)
+            if ((command & ePoKeysDLLOperations.SetPinConfiguration) > 0)
             {
                 byte[] tempP = new byte[64];
                 byte[] tempC = new byte[64];
@@ -171,7 +171,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.2 - encoders configuration
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_ENCCONF) > 0)
+            if ((command & ePoKeysDLLOperations.GetPeripheralConfiguration) > 0)
             {
                 byte[] tempP = new byte[26];
                 byte[] tempC = new byte[26];
@@ -210,7 +210,7 @@ namespace PoKeysDevice_DLL
 
                 result &= (GetUltraFastEncodersSettings(ref devStat.UltraFastEncoderConfiguration, ref devStat.UltraFastEncoderOptions));
             }
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_WRITE_ENCCONF) > 0)
+            if ((command & ePoKeysDLLOperations.SetPeripheralConfiguration) > 0)
             {
                 byte[] tempP = new byte[26];
                 byte[] tempC = new byte[26];
@@ -251,7 +251,7 @@ namespace PoKeysDevice_DLL
             byte[] outputReport = new byte[64];
             byte[] inputReport = new byte[64];
             bool reportReceived = false;
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_WRITE_OUTPUTS) > 0)
+            if ((command & ePoKeysDLLOperations.SetDigitalPinValues) > 0)
             {
                 // prepare temp reg data
                 for (i = 0; i < 55; i++)
@@ -270,7 +270,7 @@ namespace PoKeysDevice_DLL
                 result &= (GetFullDeviceReport(ref outputReport, ref inputReport));
                 reportReceived = true;
             }
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_INPUTS) > 0)
+            if ((command & ePoKeysDLLOperations.GetDigitalPinValues) > 0)
             {
                 if (!reportReceived)
                 {
@@ -288,7 +288,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.3 - get raw encoder values
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_ENC_RAW) > 0)
+            if ((command & ePoKeysDLLOperations.GetEncoderValues) > 0)
             {
                 int[] tempP = new int[13];
 
@@ -304,7 +304,7 @@ namespace PoKeysDevice_DLL
                     devStat.Encoders[i].encoderValue = tempP[i - 13];
                 }
             }
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_WRITE_ENC_RAW) > 0)
+            if ((command & ePoKeysDLLOperations.SetEncoderValues) > 0)
             {
                 int[] tempP = new int[13];
                 for (i = 0; i < 13; i++)
@@ -325,7 +325,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.4 - get analog values
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_ANALOG_VALUES) > 0)
+            if ((command & ePoKeysDLLOperations.GetAnalogPinValues) > 0)
             {
                 int[] tempP = new int[7];
                 result &= (GetAllAnalogInputs(ref tempP));
@@ -338,7 +338,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.5 - digital counters
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_DCNT_VALUES) > 0)
+            if ((command & ePoKeysDLLOperations.GetDigitalCounterValues) > 0)
             {
                 int[] tempP = new int[55];
                 result &= (GetDigitalCountersValues(ref tempP));
@@ -349,7 +349,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.10 - KB matrix configuration
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_MATRIX_KB_CONFIGURATION) > 0)
+            if ((command & ePoKeysDLLOperations.GetMatrixKeyboardConfiguration) > 0)
             {
                 bool[] tempMacroMapping = new bool[128];
                 bool[] tempTrigMapping = new bool[128];
@@ -366,7 +366,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.10.1 - KB matrix configuration write
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_WRITE_MATRIX_KB_CONFIGURATION) > 0)
+            if ((command & ePoKeysDLLOperations.SetMatrixKeyboardConfiguration) > 0)
             {
                 bool[] tempMacroMapping = new bool[128];
                 bool[] tempTrigMapping = new bool[128];
@@ -378,7 +378,7 @@ namespace PoKeysDevice_DLL
                 result = SetMatrixKeyboardConfiguration_TriggerSupport(ref devStat.matrixKB.matrixKBconfiguration, ref devStat.matrixKB.matrixKBwidth, ref devStat.matrixKB.matrixKBheight, ref devStat.matrixKB.matrixKBrowsPins, ref devStat.matrixKB.matrixKBcolumnsPins, ref tempMacroMapping, ref devStat.matrixKB.keyMappingKeyCode, ref devStat.matrixKB.keyMappingKeyModifier, ref tempTrigMapping, ref devStat.matrixKB.keyMappingKeyCodeUp, ref devStat.matrixKB.keyMappingKeyModifierUp);
             }
 
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_READ_MATRIX_KB_VALUES) > 0)
+            if ((command & ePoKeysDLLOperations.GetMatrixKeyboardKeysStatus) > 0)
             {
                 bool[] tempTrigMapping = new bool[128];
                 result = GetMatrixKeyboardKeyStatus(ref tempTrigMapping);
@@ -389,7 +389,7 @@ namespace PoKeysDevice_DLL
             }
 
             // part 6.12 - PWM
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_WRITE_PWM) > 0)
+            if ((command & ePoKeysDLLOperations.SetPWMOutputs) > 0)
             {
                 // set PWM values
                 bool[] tempEN = new bool[6];
@@ -430,7 +430,7 @@ namespace PoKeysDevice_DLL
 
             //#########################################
             // part 13.1 - LCD operations
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_LCD_SMARTPANEL) > 0) // smart panel LCD
+            if ((command & ePoKeysDLLOperations.LCD) > 0) // smart panel LCD
             {
                 // Types 0x00, 0x01 and 0x02 drive the LCD through cursor moves and prints. Every
                 // other type gets each line as a raw block through request 209.
@@ -539,20 +539,20 @@ namespace PoKeysDevice_DLL
                     }
                 }
             } // LCD
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_LCD_MATRIX_LED) > 0)
+            if ((command & ePoKeysDLLOperations.SetMatrixLEDconf) > 0)
             {
                 // set new configuration
                 MatrixLEDSetSettings(devStat.MatrixLED[0].displayEnabled > 0, devStat.MatrixLED[0].rows, devStat.MatrixLED[0].columns,
                     devStat.MatrixLED[1].displayEnabled > 0, devStat.MatrixLED[1].rows, devStat.MatrixLED[1].columns);
             }
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_LCD_MATRIX_LED_UPDATE) > 0)
+            if ((command & ePoKeysDLLOperations.SetMatrixLEDstat) > 0)
             {
                 MatrixLED1Update(devStat.MatrixLED[0].data);
                 MatrixLED2Update(devStat.MatrixLED[1].data);
             }
 
             // part 14 - PoExtBus
-            if ((command & ePoKeysDLLOperations.COM_EXECUTE_POEXT_DATA) > 0)
+            if ((command & ePoKeysDLLOperations.poExtBusSet) > 0)
             {
                 // set PoExtBus data
                 AuxilaryBusSetData(1, devStat.PoExtBusData);
@@ -686,24 +686,24 @@ namespace PoKeysDevice_DLL
             // the last flagged step is returned.
             ePoNEToperations command = (ePoNEToperations)commandCodes;
 
-            if ((command & ePoNEToperations.COM_PONET_GET_MODULE_INFO) > 0)
+            if ((command & ePoNEToperations.GetDeviceConfiguration) > 0)
             {
                 result = PoNET_GetModuleSettings((byte)moduleID, ref poebData.moduleI2Caddress, ref poebData.moduleType, ref poebData.moduleSize, ref poebData.moduleOptions);
             }
-            if ((command & ePoNEToperations.COM_PONET_GET_MODULE_STATUS) > 0)
+            if ((command & ePoNEToperations.GetDeviceInputStatus) > 0)
             {
                 result = PoNET_GetModuleStatus((byte)moduleID, ref poebData.keyData);
             }
-            if ((command & ePoNEToperations.COM_PONET_SET_MODULE_STATUS) > 0)
+            if ((command & ePoNEToperations.SetDeviceOutputStatus) > 0)
             {
                 result = PoNET_SetModuleStatus((byte)moduleID, ref poebData.LEDData);
             }
-            if ((command & ePoNEToperations.COM_PONET_SET_PWM) > 0)
+            if ((command & ePoNEToperations.SetLEDPWMduty) > 0)
             {
                 result = PoNET_SetPWM((byte)moduleID, poebData.PWMdutyCycle);
             }
 
-            if ((command & ePoNEToperations.COM_PONET_READ_SENSOR_DATA) > 0)
+            if ((command & ePoNEToperations.ReadLightSensor) > 0)
             {
                 result = PoNET_GetLightIntensity((byte)moduleID, ref poebData.LightSensorValue);
             }

@@ -33,9 +33,9 @@ namespace PoKeysDevice_DLL
                 }
             }
 
-            // Every connection type other than PK_CON_USB is labelled as Ethernet, including any
+            // Every connection type other than USBDevice is labelled as Ethernet, including any
             // value added to the enum later.
-            if (this.connectionType == ePoKeysDeviceConnectionType.PK_CON_USB)
+            if (this.connectionType == ePoKeysDeviceConnectionType.USBDevice)
             {
                 stringToReturn += " [USB]";
             }

@@ -39,6 +39,10 @@ namespace PoKeysDevice_DLL
         /// Follows SmartLightGateway, so its value is 107.
         /// </summary>
         PoRotator,
+        /// <summary>
+        /// Types named by the identification code, each with a value of its own.
+        /// </summary>
+        PoKeys10 = 200, PoKeys55OEM, PoKeys56UOEM, PoKeys57UOEM, PoKeys56AC, PoKeys56electronics_proto,
         UnsupportedDevice = 255
     };
 
@@ -642,6 +646,8 @@ namespace PoKeysDevice_DLL
         PWMoutput = 256,
         MF_AnalogInput = 512,
         pinFunctionFixed = 1024,
+        analog12bit = 2048,
+        alternateFunction = 4096,
     };
 
     // defines PoKeys PoIL (PoKeys custom logic) 
@@ -730,5 +736,22 @@ namespace PoKeysDevice_DLL
         /// Three floats make 12 bytes, packed with no padding.
         /// </summary>
         public float x, y, z;
+    };
+
+    // struct defines 3d (x, y, z) value (int)
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct s3DPoint
+    {
+        /// <summary>
+        /// Three ints make 12 bytes, packed with no padding.
+        /// </summary>
+        public int x, y, z;
+
+        public s3DPoint(int x, int y, int z)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
     };
 };

@@ -1254,5 +1254,31 @@ namespace PoKeysDevice_DLL
                 return false;
             }
         }
+
+        /// <summary>
+        /// UDP client that may send to broadcast addresses (discovery and the IP-change packet).
+        /// </summary>
+        public class MyUdpClient : UdpClient
+        {
+            public MyUdpClient() : base()
+            {
+                EnableBroadcast = true;
+            }
+        }
+    }
+
+    /// <summary>
+    /// One row of the Windows IP address table filled by GetIpAddrTable (MIB_IPADDRROW, 24 bytes).
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct MIB_IPADDRROW
+    {
+        public int _address;
+        public int _index;
+        public int _mask;
+        public int _broadcastAddress;
+        public int _reassemblySize;
+        public ushort _unused1;
+        public ushort _type;
     }
 }

@@ -35,32 +35,32 @@ namespace PoKeysDevice_DLL
                         {
                             case 1:
                             case 2:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggered | ePinCap.digitalCounter;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                             case 3:
                             case 4:
                             case 5:
                             case 6:
-                                return ePinCap.digitalInput | ePinCap.triggered | ePinCap.digitalCounter;
+                                return ePinCap.digitalInput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                             case 8:
                             case 12:
                             case 13:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggered;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggeredInput;
                             case 9:
                             case 10:
                             case 11:
                             case 15:
                             case 16:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggered | ePinCap.digitalCounter;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                             case 14:
-                                return ePinCap.digitalInput | ePinCap.triggered;
+                                return ePinCap.digitalInput | ePinCap.triggeredInput;
                             case 17:
                                 return ePinCap.digitalOutput;
                             case 18:
                                 return ePinCap.digitalOutput;
                             case 19:
-                                return ePinCap.digitalInput | ePinCap.triggered | ePinCap.digitalCounter;
+                                return ePinCap.digitalInput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                             case 20:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggered | ePinCap.digitalCounter;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                             case 21:
                                 return ePinCap.digitalOutput;
                             case 22:
@@ -72,24 +72,24 @@ namespace PoKeysDevice_DLL
                             case 28:
                             case 29:
                             case 30:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggered;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggeredInput;
                             case 31:
                             case 32:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggered;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggeredInput;
                             case 33:
                             case 34:
                             case 35:
                             case 36:
                             case 37:
                             case 38:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggered | ePinCap.digitalCounter;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                             case 41:
                             case 42:
                             case 43:
                             case 44:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.analogInput | ePinCap.triggered | ePinCap.digitalCounter;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.analogInput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                             case 45:
-                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.analogInput | ePinCap.triggered;
+                                return ePinCap.digitalInput | ePinCap.digitalOutput | ePinCap.analogInput | ePinCap.triggeredInput;
                             case 52:
                                 return ePinCap.digitalInput;
                             // Any pin not listed above, including out-of-range or negative values,
@@ -170,7 +170,7 @@ namespace PoKeysDevice_DLL
                             case 12:
                             case 13:
                             case 15:
-                                return ePinCap.digitalInput | ePinCap.triggered;
+                                return ePinCap.digitalInput | ePinCap.triggeredInput;
                             default:
                                 return ePinCap.pinNotAvailable;
                         }
@@ -628,7 +628,7 @@ namespace PoKeysDevice_DLL
                         }
                         else if (pinID < 19)
                         {
-                            ret |= ePinCap.digitalInput | ePinCap.triggered | ePinCap.digitalCounter;
+                            ret |= ePinCap.digitalInput | ePinCap.triggeredInput | ePinCap.digitalCounter;
                         }
                         else
                         {
@@ -642,7 +642,7 @@ namespace PoKeysDevice_DLL
                     break;
             }
             // START Standard section
-            ret = ePinCap.digitalInput | ePinCap.triggered;
+            ret = ePinCap.digitalInput | ePinCap.triggeredInput;
             // On device type 0, pinID 12 is the only pin in the standard section reported as
             // restricted. The check sits before digitalOutput is added so that this pin returns
             // pinRestricted alone.

@@ -81,6 +81,7 @@ namespace PoKeysDevice_DLL
         /// <summary>
         /// Adding new capabilities after this member leaves existing values unchanged.
         /// </summary>
-        InternalMotorDrivers
+        InternalMotorDrivers,
+        VersionCheck
     }
 }
