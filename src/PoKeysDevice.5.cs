@@ -933,9 +933,8 @@ namespace PoKeysDevice_DLL
             byte[] responseData = new byte[64];
             bool b = true;
             b = SendRequestEx(0xd9, 0x00, 0x00, 0x00, 0x00, ref requestData, ref responseData);
-            // The direction pins are copied from requestData rather than responseData.
             for (int k = 0; k < 55; k++)
-                dirPins[k] = requestData[k];
+                dirPins[k] = responseData[k];
             return b;
         }
         /// <summary>

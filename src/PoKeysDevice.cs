@@ -417,6 +417,12 @@ namespace PoKeysDevice_DLL
                 Array.Copy(c, 0, outReport, 8 + i * 3, 3);
             }
 
+            // As the other prebuilt reports, a network connection sends it without reading a reply.
+            if (ConnectionType == ePoKeysDeviceConnectionType.NetworkDevice)
+            {
+                SendEthReportEx(ref outReport);
+                return !NapakaPriPrenosu;
+            }
             return SendReportEx(ref outReport);
         }
 

@@ -492,13 +492,13 @@ namespace PoKeysDevice_DLL
             res = this.SendRequestExFull(0x83, 0x00, 0x00, 0x00, 0x00, ref outBuffer, ref inBuffer);
             if (res == false) return false;
 
-            // Reply layout: second, minute and hour at 8 to 10, month and day at 12 and 13, year
+            // Reply layout: second, minute and hour at 8 to 10, day and month at 12 and 13, year
             // little-endian at 16 and 17. Bytes 11, 14 and 15 are not used here.
             int second = inBuffer[0x08];
             int minute = inBuffer[0x09];
             int hour = inBuffer[0x0A];
-            int month = inBuffer[0x0C];
-            int day = inBuffer[0x0D];
+            int day = inBuffer[0x0C];
+            int month = inBuffer[0x0D];
             int year = inBuffer[0x10] + (inBuffer[0x11] << 8);
             // An impossible combination, such as month 0, makes the DateTime constructor throw.
             // The exception is discarded, deviceTime keeps the caller's value and the method still
@@ -782,7 +782,7 @@ namespace PoKeysDevice_DLL
             System.BitConverter.GetBytes(status.channels[channel].MinPosition).CopyTo(outBuffer, 8);
             System.BitConverter.GetBytes(status.channels[channel].MaxPosition).CopyTo(outBuffer, 10);
             System.BitConverter.GetBytes(status.channels[channel].DefaultPosition).CopyTo(outBuffer, 12);
-            outBuffer[22] = status.channels[channel].FailsafeSettings;
+            outBuffer[14] = status.channels[channel].FailsafeSettings;
             res = this.SendRequestExFull(0x4A, 0x11, channel, 0x00, 0x00, ref outBuffer, ref inBuffer);
             if (res == false) return false;
             return true;

@@ -974,7 +974,7 @@ namespace PoKeysDevice_DLL
         {
             sPoKeysPEv2 PEstruct = new sPoKeysPEv2();
             PEstruct.PulseEngineStateSetup = state;
-            PEstruct.LimitOverride = (byte)(limitOverride ? 1 : 0);
+            PEstruct.LimitOverrideSetup = (byte)(limitOverride ? 1 : 0);
             return PEv2_SetState(ref PEstruct);
         }
 

@@ -740,7 +740,7 @@ namespace PoKeysDevice_DLL
             try
             {
                 // The UDP client is closed only while UDPconnection is set. The TCP client is
-                // closed but keeps its reference.
+                // closed and dropped, as a closed client cannot report its state.
                 if ((UDPconnection)&&(EthDeviceCOMClientUDP != null))
                 {
                     EthDeviceCOMClientUDP.Close();
@@ -752,6 +752,7 @@ namespace PoKeysDevice_DLL
                 if (EthDeviceCOMClient != null)
                 {
                     EthDeviceCOMClient.Close();
+                    EthDeviceCOMClient = null;
                 }
                 if (AutoPingThread != null)
                 {
