@@ -946,7 +946,7 @@ namespace PoKeysDevice_DLL
 
         private bool SendEthRequestEx(byte type, byte useExtended, byte data3, byte data4, byte data5, ref byte[] Request, ref byte[] answer)
         {
-            Stopwatch stw = new Stopwatch();
+            Stopwatch stw = Stopwatch.StartNew();
             if (CommunicationInProgress == true) return false;
             CommunicationInProgress = true;
             if (((EthDeviceCOMClient != null) && (EthDeviceCOMClient.Connected == true)) || ((this.UDPconnection == true) && (EthDeviceCOMClientUDP != null)))
@@ -1058,7 +1058,7 @@ namespace PoKeysDevice_DLL
 
         private bool SendEthRequestExFull(byte type, byte useExtended, byte data3, byte data4, byte data5, ref byte[] Request, ref byte[] answer)
         {
-            Stopwatch stw = new Stopwatch();
+            Stopwatch stw = Stopwatch.StartNew();
             if (CommunicationInProgress == true) return false;
             CommunicationInProgress = true;
             if (((EthDeviceCOMClient != null) && (EthDeviceCOMClient.Connected == true)) || ((this.UDPconnection == true) && (EthDeviceCOMClientUDP != null)))
@@ -1162,7 +1162,7 @@ namespace PoKeysDevice_DLL
 
         private bool SendEthRequestExFull2(byte type, byte data2, byte data3, byte data4, byte data5, ref byte[] Request, ref byte[] answer)
         {
-            Stopwatch stw = new Stopwatch();
+            Stopwatch stw = Stopwatch.StartNew();
             if (CommunicationInProgress == true) return false;
             CommunicationInProgress = true;
             if (((EthDeviceCOMClient != null) && (EthDeviceCOMClient.Connected == true)) || ((this.UDPconnection == true) && (EthDeviceCOMClientUDP != null)))
