@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PoKeysDevice_DLL;
 using Stubs;
 using Xunit;
@@ -29,6 +30,12 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.NotEmpty(all);
                 return all[all.Count - 1];
             }
+        }
+
+        /// <summary>The last request of this type (and byte 2, when given) the board received.</summary>
+        public byte[] LastOf(byte type, int byte2 = -1)
+        {
+            return StandIn.Requests.Last(r => r[1] == type && (byte2 < 0 || r[2] == byte2));
         }
 
         public void Dispose()

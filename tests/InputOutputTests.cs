@@ -19,12 +19,6 @@ namespace PoKeysDevice_DLL.Tests
             return r;
         }
 
-        // The last request of this type (and byte 2, if given) the board received.
-        static byte[] Sent(Board b, byte type, int sub = -1)
-        {
-            return b.StandIn.Requests.Last(r => r[1] == type && (sub < 0 || r[2] == sub));
-        }
-
         static byte[] Payload(byte[] request, int count)
         {
             return request.Skip(8).Take(count).ToArray();
@@ -91,8 +85,8 @@ namespace PoKeysDevice_DLL.Tests
                 var out55 = new bool[55];
                 out55[0] = out55[9] = out55[31] = out55[32] = out55[54] = true;
                 Assert.True(b.Device.BlockSetOutputAll55(ref out55));
-                Assert.Equal(new byte[] { 0x42, 0x01, 0x02, 0x00, 0x80 }, Header(Sent(b, 0x42)));
-                Assert.Equal(new byte[] { 0x43, 0x01, 0x00, 0x40, 0x00 }, Header(Sent(b, 0x43)));
+                Assert.Equal(new byte[] { 0x42, 0x01, 0x02, 0x00, 0x80 }, Header(b.LastOf(0x42)));
+                Assert.Equal(new byte[] { 0x43, 0x01, 0x00, 0x40, 0x00 }, Header(b.LastOf(0x43)));
                 var out32 = new bool[32];
                 out32[10] = true;
                 Assert.True(b.Device.BlockSetOutput1(ref out32));

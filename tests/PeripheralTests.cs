@@ -18,12 +18,6 @@ namespace PoKeysDevice_DLL.Tests
 
         static byte[] Text(string s) { return Encoding.ASCII.GetBytes(s); }
 
-        // The last request of this type (and this byte 2, when given) the board received.
-        static byte[] Req(Board b, byte type, int sub = -1)
-        {
-            return b.StandIn.Requests.Last(r => r[1] == type && (sub < 0 || r[2] == sub));
-        }
-
         // n payload bytes of a request, from byte 8 on.
         static byte[] Pay(byte[] r, int n) { return r.Skip(8).Take(n).ToArray(); }
 
@@ -66,7 +60,7 @@ namespace PoKeysDevice_DLL.Tests
                 // Triggered mapping: four 55-byte tables, written with 0x01..0x04, read with 0x0B..0x0E.
                 byte[] dc = Seq(1, 55), dm = Seq(60, 55), uc = Seq(120, 55), um = Seq(180, 55);
                 Assert.True(d.SetTriggeredInputMapping(ref dc, ref dm, ref uc, ref um));
-                Assert.Equal(new[] { dc, dm, uc, um }, Seq(1, 4).Select(i => Pay(Req(b, 0xD7, i), 55)));
+                Assert.Equal(new[] { dc, dm, uc, um }, Seq(1, 4).Select(i => Pay(b.LastOf(0xD7, i), 55)));
                 s.SetReply(0xD7, 0x0B, Ex(um));
                 s.SetReply(0xD7, 0x0C, Ex(uc));
                 s.SetReply(0xD7, 0x0D, Ex(dm));
@@ -85,8 +79,8 @@ namespace PoKeysDevice_DLL.Tests
                 // Typematic delays (0x21) and rates (0x22): 0x01 writes, 0x00 reads.
                 byte[] delays = Seq(3, 55), rates = Seq(100, 55);
                 Assert.True(d.SetTypeMaticDelaysAndRates(ref delays, ref rates));
-                Sent(Req(b, 0x21), B(0x21, 1), delays);
-                Sent(Req(b, 0x22), B(0x22, 1), rates);
+                Sent(b.LastOf(0x21), B(0x21, 1), delays);
+                Sent(b.LastOf(0x22), B(0x22, 1), rates);
                 s.SetReply(0x21, 0, Ex(rates));
                 s.SetReply(0x22, 0, Ex(delays));
                 byte[] gd = new byte[55], gr = new byte[55];
@@ -147,7 +141,7 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.True(d.GetMacroName(4, ref name));
                 Assert.Equal("FAN1xyz", name);
                 Assert.True(d.SetMacroKeys(4, 3, B(0x04, 0x05, 0x06), B(1, 2, 3)));
-                Sent(Req(b, 145), B(145, 4, 3));
+                Sent(b.LastOf(145), B(145, 4, 3));
                 Sent(b.Last, B(201, 1, 4, 0, 3), B(0x04, 1, 0x05, 2, 0x06, 3));
                 s.SetReply(150, B(0, 3, 0));                 // length 3, status 0
                 s.SetReply(201, 0, Ex(7, 11, 8, 12, 9, 13));
@@ -215,8 +209,8 @@ namespace PoKeysDevice_DLL.Tests
                 trig[0] = trig[5] = true;
                 byte[] down = Seq(20, 32), up = Seq(60, 32);
                 Assert.True(d.SetJoystickTriggeredMapping(ref trig, ref axes, ref down, ref up, ref hat));
-                Sent(Req(b, 0x65), B(0x65, 1), axes.Concat(down.Select((x, i) => (byte)(trig[i] ? x | 0x80 : x))).Concat(hat));
-                Sent(Req(b, 0x66), B(0x66, 1), axes.Concat(up));
+                Sent(b.LastOf(0x65), B(0x65, 1), axes.Concat(down.Select((x, i) => (byte)(trig[i] ? x | 0x80 : x))).Concat(hat));
+                Sent(b.LastOf(0x66), B(0x66, 1), axes.Concat(up));
 
                 s.SetReply(0x61, 1, Ex(new byte[6].Concat(up)));
                 var gt = new bool[32];
@@ -230,9 +224,9 @@ namespace PoKeysDevice_DLL.Tests
                 byte[][] m = Enumerable.Range(0, 16).Select(i => Seq(1 + i * 6, 6)).ToArray();
                 Assert.True(d.SetJoystickDigitalMapping(ref m[0], ref m[1], ref m[2], ref m[3], ref m[4], ref m[5], ref m[6], ref m[7],
                     ref m[8], ref m[9], ref m[10], ref m[11], ref m[12], ref m[13], ref m[14], ref m[15]));
-                Sent(Req(b, 106, 10), B(106, 10), Seq(1, 36));
-                Sent(Req(b, 106, 11), B(106, 11), Seq(37, 36));
-                Sent(Req(b, 106, 12), B(106, 12), Seq(73, 24));
+                Sent(b.LastOf(106, 10), B(106, 10), Seq(1, 36));
+                Sent(b.LastOf(106, 11), B(106, 11), Seq(37, 36));
+                Sent(b.LastOf(106, 12), B(106, 12), Seq(73, 24));
                 s.SetReply(106, 0, Ex(Seq(1, 36)));
                 s.SetReply(106, 1, Ex(Seq(37, 36)));
                 s.SetReply(106, 2, Ex(Seq(73, 24)));
