@@ -1278,13 +1278,13 @@ namespace PoKeysDevice_DLL
                 case (int)eDeviceTypes.PoKeys57UOEM:
                     return 0;       //Pin count depends on application
                 default:
-                    // This compares the raw type code, so every code up to 40 gets 55 pins,
+                    if (GetDeviceType() == (int)eDeviceTypes.PoTLog27U)
+                        return 27;
+                    // This compares the raw type code, so every other code up to 40 gets 55 pins,
                     // including codes added to the enum later. The OEM cases are matched before
                     // this rule, so they stay at 0 whatever their codes are.
                     if (GetDeviceType() <= 40)
                         return 55;
-                    if (GetDeviceType() == (int)eDeviceTypes.PoTLog27U)
-                        return 27;
                     if (GetDeviceType() == (int)eDeviceTypes.PoKeys57Ev0)
                         return 55;
                     if (GetDeviceType() == (int)eDeviceTypes.PoKeys57Uv0)

@@ -204,7 +204,7 @@ namespace PoKeysDevice_DLL
         
         PEstruct.ReferencePositionSpeed.ToArray(ref request, 0);
         
-        bool ret = SendRequestEx(133, (byte)sPEv2CommandType.PEv2CT_Move, 0, 0, 0, ref request, ref response);
+        bool ret = SendRequestEx(133, (byte)sPEv2CommandType.PEv2CT_Move, PEstruct.param2, 0, 0, ref request, ref response);
         if(!ret) return false;    
 
         return true;

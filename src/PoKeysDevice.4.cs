@@ -387,7 +387,7 @@ namespace PoKeysDevice_DLL
                 {
                     return ConnectToNetworkDeviceUDP(device.networkDeviceData.IPAddress);
                 }
-                else return ConnectToNetworkDeviceUDP(device.networkDeviceData.IPAddress);
+                else return ConnectToNetworkDevice(device.networkDeviceData.IPAddress);
             }
             return false;
         }

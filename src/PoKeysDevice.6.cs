@@ -845,6 +845,8 @@ namespace PoKeysDevice_DLL
 				request[2 + 8 + i] = column_pins[i];
 				request[2 + 32 + i] = row_pins[8 + i];
 			}
+			// Bytes 18 to 33 still hold the last key block; they carry no macro bits here.
+			Array.Clear(request, 2 + 16, 16);
 			// The alternate function travels only in the final apply header. The first header
 			// leaves byte 42 at zero.
 			request[2 + 40] = alternateFunction;
@@ -858,13 +860,13 @@ namespace PoKeysDevice_DLL
 			bool code = true;
 			byte[] request = new byte[64];
 			byte[] response = new byte[64];
-			if ((channels.Length != 6) && (duty_values.Length != 6))
+			if ((channels.Length != 6) || (duty_values.Length != 6))
 			{
 				return false;
 			}
 			// Layout: byte 0 holds the enable bits, one per channel (channels 0 and 2 give 0x05).
 			// Bytes 1 to 24 hold six 32-bit little-endian duty values, and bytes 25 to 28 hold the
-			// period. Both arrays are indexed 0 to 5, so shorter arrays throw.
+			// period. Both arrays are indexed 0 to 5, so each must hold six entries.
 			for (int i = 0; i < 6; i++)
 			{
 				if (channels[i])
@@ -930,7 +932,7 @@ namespace PoKeysDevice_DLL
 			bool code = true;
 			byte[] request = new byte[64];
 			byte[] response = new byte[64];
-			if ((channels.Length != 6) && (duty_values.Length != 6))
+			if ((channels.Length != 6) || (duty_values.Length != 6))
 			{
 				return false;
 			}

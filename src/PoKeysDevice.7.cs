@@ -364,16 +364,14 @@ namespace PoKeysDevice_DLL
 			byte[] buffer = new byte[64];
 			bool retVal;
 			byte[] sData = new byte[64];
-			byte l = (byte)length;
-			// Length is capped at 55 data bytes per request. Because l is a byte, the "< 0" check
-			// can never be true, and the (byte) cast keeps only the low 8 bits of length, so 300
-			// becomes 44.
+			int l = length;
+			// Length is capped at 55 data bytes per request before it is sent as a byte.
 			if (l > 48 + 7) l = 48 + 7;
 			if (l < 0) l = 0;
 			for (int i = 0; i < l; i++)
 				sData[i] = data[i];
 
-			retVal = SendRequestExFull(229, 0x10, l, (byte)pinCS, 0, ref sData, ref buffer);
+			retVal = SendRequestExFull(229, 0x10, (byte)l, (byte)pinCS, 0, ref sData, ref buffer);
 
 			// A transfer only succeeds when the device reports status 1 in buffer[3], even if the
 			// request itself went through.
@@ -387,10 +385,10 @@ namespace PoKeysDevice_DLL
 			byte[] sData = new byte[64];
 
 			bool retVal;
-			byte l = (byte)length;
+			int l = length;
 			if (l > 48 + 7) l = 48 + 7;
 			if (l < 0) l = 0;
-			retVal = SendRequestExFull(229, 0x20, l, 0, 0, ref sData, ref buffer);
+			retVal = SendRequestExFull(229, 0x20, (byte)l, 0, 0, ref sData, ref buffer);
 			if (!retVal) return false;
 
 			status = buffer[3];
@@ -451,9 +449,9 @@ namespace PoKeysDevice_DLL
 			
 				for (int i = 0; i < l; i++)
 					sData[i] = data[i + pos];
-				// The send result is not checked, so a failed request leaves buffer[3] holding its
-				// previous value. A reported count of 0 repeats the same chunk.
-				SendRequestExFull(222, 0x20, (byte)interfaceID, (byte)l, 0, ref sData, ref buffer);
+				// A failed request ends the call. A reported count of 0 repeats the same chunk.
+				if (!SendRequestExFull(222, 0x20, (byte)interfaceID, (byte)l, 0, ref sData, ref buffer))
+					return false;
 
 				int transfer = buffer[3];
 				// A count larger than the chunk that was offered is treated as failure.
@@ -647,15 +645,14 @@ namespace PoKeysDevice_DLL
 			bool retVal;
 			byte[] sData = new byte[64];
 			byte l = WriteCount;
-			// Only up to 16 bytes are copied, but the unclamped WriteCount is what goes to the
-			// device.
+			// Only up to 16 bytes are copied and sent, and the capped count goes to the device.
 			if (l > 16) l = 16;
 			for (int i = 0; i < l; i++)
 				sData[i] = data[i];
 
 			// This overload always passes 54 as the last parameter, while the other overload
 			// passes a caller-chosen pinID there.
-			retVal = SendRequestEx(220, 0x10,	WriteCount, ReadCount, 54, ref sData, ref buffer);
+			retVal = SendRequestEx(220, 0x10,	l, ReadCount, 54, ref sData, ref buffer);
 
 			return retVal;
 		}
@@ -670,7 +667,7 @@ namespace PoKeysDevice_DLL
 			for (int i = 0; i < l; i++)
 				sData[i] = data[i];
 
-			retVal = SendRequestEx(220, 0x10, WriteCount, ReadCount, pinID, ref sData, ref buffer);
+			retVal = SendRequestEx(220, 0x10, l, ReadCount, pinID, ref sData, ref buffer);
 
 			return retVal;
 		}

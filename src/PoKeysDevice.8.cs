@@ -510,7 +510,7 @@ namespace PoKeysDevice_DLL
                 unit.simpleText = new byte[8];
                 unit.HTMLcode = new byte[32];
                 Array.Copy(reserved, 8, unit.HTMLcode, 0, 32);
-                Array.Copy(reserved, 24, unit.simpleText, 0, 8);
+                Array.Copy(reserved, 40, unit.simpleText, 0, 8);
             }
 
             return result;
@@ -523,10 +523,9 @@ namespace PoKeysDevice_DLL
 
             bool result;
 
-            // The two copies overlap in IOarray at bytes 24 to 31. Because simpleText is copied
-            // second, its bytes end up there.
+            // HTMLcode fills bytes 8 to 39 and simpleText follows at bytes 40 to 47.
             unit.HTMLcode.CopyTo(IOarray, 8);
-            unit.simpleText.CopyTo(IOarray, 24);
+            unit.simpleText.CopyTo(IOarray, 40);
 
             // The third parameter 16 marks a write; CustomUnitGet sends 0.
             result = SendRequestExFull2(120, 128, 16, unitID, 0, ref IOarray, ref reserved);

@@ -894,9 +894,9 @@ namespace PoKeysDevice_DLL
             gch = GCHandle.Alloc(posBytes, GCHandleType.Pinned);
             p = (s3DPointf)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(s3DPointf));
             gch.Free();
-            // Acceleration and deceleration are scaled by 1,000,000, so 0.0002 becomes 200. Values
-            // above about 2147 overflow the int conversion.
-            PEstruct.MaxAcceleration = new s3DPoint((int)(1000000.0 * p.x), (int)(1000000.0 * p.y), (int)(1000000.0 * p.z));
+            // Acceleration and deceleration are scaled by 1,000,000 and rounded, so 0.0002 becomes
+            // 200. Values above about 2147 overflow the int conversion.
+            PEstruct.MaxAcceleration = new s3DPoint((int)Math.Round(1000000.0 * p.x), (int)Math.Round(1000000.0 * p.y), (int)Math.Round(1000000.0 * p.z));
 
             AddToLog(" Max acceleration: " + PEstruct.MaxAcceleration.x.ToString() + ", " + PEstruct.MaxAcceleration.y.ToString() + ", " + PEstruct.MaxAcceleration.z.ToString());
 
@@ -904,7 +904,7 @@ namespace PoKeysDevice_DLL
             gch = GCHandle.Alloc(posBytes, GCHandleType.Pinned);
             p = (s3DPointf)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(s3DPointf));
             gch.Free();
-            PEstruct.MaxDecceleration = new s3DPoint((int)(1000000.0 * p.x), (int)(1000000.0 * p.y), (int)(1000000.0 * p.z));
+            PEstruct.MaxDecceleration = new s3DPoint((int)Math.Round(1000000.0 * p.x), (int)Math.Round(1000000.0 * p.y), (int)Math.Round(1000000.0 * p.z));
 
             AddToLog(" Max decceleration: " + PEstruct.MaxDecceleration.x.ToString() + ", " + PEstruct.MaxDecceleration.y.ToString() + ", " + PEstruct.MaxDecceleration.z.ToString());
 

@@ -969,14 +969,14 @@ namespace PoKeysDevice_DLL
             byte[] ReceiveBuffer = new byte[64];
             byte[] SendBuffer = new byte[64];
 
-            // The send layout is packed differently from the reply: rate at 0..1, IP at 2..5, type
-            // at 6, port at 7..8, format fields at 11..13.
+            // The payload matches the reply's: rate at 0..1, IP at 2..5, type at 6, port at 9..10
+            // (7..8 hold the last result in the reply), format fields at 11..13.
             SendBuffer[0] = (byte)(settings.iUpdateRate & 0xFF);
             SendBuffer[1] = (byte)(settings.iUpdateRate >> 8);
             for (int i = 0; i < 4; i++) SendBuffer[2 + i] = settings.bServerIP[i];
             SendBuffer[6] = settings.bRequestType;
-            SendBuffer[7] = (byte)(settings.iPortNumber & 0xFF);
-            SendBuffer[8] = (byte)(settings.iPortNumber >> 8);
+            SendBuffer[9] = (byte)(settings.iPortNumber & 0xFF);
+            SendBuffer[10] = (byte)(settings.iPortNumber >> 8);
             SendBuffer[11] = settings.bValueFormat;
             SendBuffer[12] = settings.bValueDelimiter;
             SendBuffer[13] = settings.bLineDelimiter;

@@ -123,9 +123,10 @@ namespace PoKeysDevice_DLL
                 try
                 {
                     NetworkStream serverStream = EthDeviceCOMClient.GetStream();
-                    // The packet is read only when exactly 64 bytes are waiting. With fewer or
-                    // more bytes waiting, nothing is read and InPacket keeps its earlier contents.
-                    if (EthDeviceCOMClient.Available == 64)
+                    // One 64-byte packet is read when at least 64 bytes are waiting, so a stale
+                    // reply is read and skipped by the caller's request-ID check. With fewer
+                    // bytes waiting, nothing is read and InPacket keeps its earlier contents.
+                    if (EthDeviceCOMClient.Available >= 64)
                         serverStream.Read(InPacket, 0, 64);
                     else
                         if (EthDeviceCOMClient.Available > 0)

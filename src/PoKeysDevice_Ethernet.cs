@@ -226,6 +226,8 @@ namespace PoKeysDevice_DLL
                     EthDiscoveryThread = null;
                 }
                 AddToLog(" Starting listing thread");
+                // In progress as soon as this call returns, before the new thread runs.
+                EthernetDiscoveryInProgress = true;
                 try
                 {
                     EthDiscoveryThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.ListEthernetDevices));
@@ -527,9 +529,6 @@ namespace PoKeysDevice_DLL
 
         private void ConnectCallback(IAsyncResult ar)
         {
-            // The completion flag is set before connectionOK. A poller that reads between the two
-            // can see "complete" while the status is still false.
-            connectionAttemptComplete = true;
             try
             {
                 //extract the socket from the state object
@@ -550,6 +549,8 @@ namespace PoKeysDevice_DLL
                 System.Console.WriteLine(e.ToString());
                 AddToLog(" ERR: " + e.Message);
             }
+            // Complete only once connectionOK holds the outcome.
+            connectionAttemptComplete = true;
         }
 
         /// <summary>Call this repeatedly to see if a probe has finished.</summary>

@@ -343,6 +343,9 @@ namespace PoKeysDevice_DLL.Tests
                 uint period = 100;
                 var duty = new uint[5];
                 RefusedUnsent(b, () => b.Device.SetPWMOutputs(ref channels, ref period, ref duty));
+                var six = new bool[6];
+                RefusedUnsent(b, () => b.Device.SetPWMOutputs(ref six, ref period, ref duty));
+                RefusedUnsent(b, () => b.Device.GetPWMOutputs(ref six, ref period, ref duty));
                 RefusedUnsent(b, () => b.Device.WS2812_SendLEDdata(new uint[19], 0, 0, 19));
             }
         }

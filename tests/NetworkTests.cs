@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using PoKeysDevice_DLL;
@@ -23,15 +25,24 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.Equal(23456u, device.GetNetworkDeviceSerialNumbers()[0]);
 
                 Assert.True(device.StartEthernetDiscovery(300, false));
+                Assert.True(device.isEthernetDiscoveryInProgress());
                 for (int i = 0; i < 100 && device.isEthernetDiscoveryInProgress(); i++) Thread.Sleep(20);
                 Thread.Sleep(400);
                 Assert.False(device.isEthernetDiscoveryInProgress());
                 Assert.Equal(1, device.GetNumberOfDetectedNetworkDevices());
 
+                // Not in UDP mode, the extended information is read over TCP.
+                var log = new StringWriter();
+                standIn.Log = log;
                 var listed = device.EnumeratePoKeysDevices(true, false, true);
                 var board = Assert.Single(listed);
                 Assert.Equal(23456, board.SerialNumber);
                 Assert.Equal(ePoKeysDeviceConnectionType.NetworkDevice, board.connectionType);
+                lock (log)
+                {
+                    Assert.Contains("tcp  <-", log.ToString());
+                    Assert.DoesNotContain("udp  <-", log.ToString());
+                }
             }
         }
 
@@ -83,6 +94,19 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.True(device.ConnectToDevice(4321, 1));
                 Assert.True(device.Connected());
                 device.DisconnectDevice();
+
+                // A probe is complete only once its status is settled.
+                for (int i = 0; i < 200; i++)
+                {
+                    Assert.True(device.ConnectToNetworkDevice_Probe("127.0.0.1:20055"));
+                    var wait = Stopwatch.StartNew();
+                    while (!device.GetConnectionProbeCompleteStatus()) Assert.True(wait.ElapsedMilliseconds < 2000);
+                    Assert.True(device.GetConnectionProbeStatus());
+                }
+                Assert.True(device.ConnectToNetworkDevice_Probe("127.0.0.1:1"));
+                for (int i = 0; i < 200 && !device.GetConnectionProbeCompleteStatus(); i++) Thread.Sleep(10);
+                Assert.True(device.GetConnectionProbeCompleteStatus());
+                Assert.False(device.GetConnectionProbeStatus());
 
                 Assert.False(device.ConnectToNetworkDevice("127.0.0.1:0"));
                 Assert.False(device.ConnectToNetworkDevice("127.0.0.1:70000"));

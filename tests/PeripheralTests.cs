@@ -296,6 +296,7 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.Equal(0, Pay(w[0], 43)[42]);
                 Assert.Equal(B(1, 0x32), Pay(w[17], 2));
                 Assert.Equal(alt, Pay(w[17], 43)[42]);
+                Assert.Equal(new byte[16], Pay(w[17], 34).Skip(18));    // no key block left in the macro bits
 
                 Assert.True(d.SetMatrixKeyboardScanDecimation(6));
                 Sent(b.Last, B(202, 50), B(6));
@@ -425,11 +426,16 @@ namespace PoKeysDevice_DLL.Tests
                 s.SetReply(229, 0x10, B(0, 1));
                 Assert.True(d.SPIWrite(B(9, 8, 7), 3, 12));
                 Sent(b.Last, B(229, 0x10, 3, 12), B(9, 8, 7));
+                Assert.True(d.SPIWrite(Seq(1, 60), 300, 12));       // at most 55 bytes a request
+                Sent(b.Last, B(229, 0x10, 55, 12), Seq(1, 55));
                 s.SetReply(229, 0x20, B(0, 1, 0, 0, 0, 0, 0xC1, 0xC2, 0xC3, 0xC4));
                 int status = 0;
                 var spi = new byte[4];
                 Assert.True(d.SPIRead(4, ref status, ref spi));
                 Sent(b.Last, B(229, 0x20, 4));
+                var spi55 = new byte[55];
+                Assert.True(d.SPIRead(300, ref status, ref spi55));
+                Sent(b.Last, B(229, 0x20, 55));
                 Assert.Equal(1, status);
                 Assert.Equal(B(0xC1, 0xC2, 0xC3, 0xC4), spi);
 
@@ -468,6 +474,10 @@ namespace PoKeysDevice_DLL.Tests
                 // 1-Wire
                 Assert.True(d.prot1WireStartWriteAndRead(12, 2, 8, B(0x33, 0x44)));
                 Sent(b.Last, B(220, 0x10, 2, 8, 12), B(0x33, 0x44));
+                Assert.True(d.prot1WireStartWriteAndRead(12, 20, 8, Seq(1, 20)));      // at most 16 bytes
+                Sent(b.Last, B(220, 0x10, 16, 8, 12), Seq(1, 16).Concat(new byte[4]));
+                Assert.True(d.prot1WireStartWriteAndRead(20, 8, Seq(1, 20)));
+                Sent(b.Last, B(220, 0x10, 16, 8, 54));
                 s.SetReply(220, 0x11, Ex(B(1, 8).Concat(Seq(0xE0, 8))));
                 byte len = 0;
                 var ow = new byte[8];
@@ -523,6 +533,10 @@ namespace PoKeysDevice_DLL.Tests
                 b.StandIn.SetReply(221, 0x30, Ex(5));
                 Assert.False(b.Device.PoNET_AddDeviceStart());
             }
+            // With no board connected, a UART write ends with false instead of resending.
+            var write = System.Threading.Tasks.Task.Run(() => new PoKeysDevice().UARTWrite(B(1, 2), 0));
+            Assert.True(write.Wait(5000));
+            Assert.False(write.Result);
         }
 
         [Fact]
@@ -591,15 +605,15 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.Equal(new[] { 8993, -123456, 654321 }, new[] { 9, 13, 14 }.Select(i => list[i].sensorValue));
                 Assert.Equal(-123456, d.COM_EasySensorValueGet(13));
 
-                // Custom units: HTML code from byte 8, simple text at bytes 24..31; reply byte 3 is the status.
+                // Custom units: HTML code at bytes 8..39, simple text at 40..47; reply byte 3 is the status.
                 var unit = new sPoKeysCustomSensorUnit { HTMLcode = Seq(0x40, 32), simpleText = Text("degC    ") };
                 Assert.True(d.CustomUnitSet(ref unit, 2));
-                Sent(b.Last, B(120, 128, 16, 2), Seq(0x40, 16).Concat(Text("degC    ")));
-                s.SetReply(120, 128, Ex(Seq(0x60, 16).Concat(Text("kPa     "))));
+                Sent(b.Last, B(120, 128, 16, 2), Seq(0x40, 32).Concat(Text("degC    ")));
+                s.SetReply(120, 128, Ex(Seq(0x60, 32).Concat(Text("kPa     "))));
                 var ug = new sPoKeysCustomSensorUnit();
                 Assert.True(d.CustomUnitGet(ref ug, 3));
                 Sent(b.Last, B(120, 128, 0, 3));
-                Assert.Equal(Seq(0x60, 16), ug.HTMLcode.Take(16));
+                Assert.Equal(Seq(0x60, 32), ug.HTMLcode);
                 Assert.Equal(Text("kPa     "), ug.simpleText);
             }
         }

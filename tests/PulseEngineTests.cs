@@ -70,10 +70,10 @@ namespace PoKeysDevice_DLL.Tests
                 Head(b.Last, 0x80, 0x11);
                 Assert.Equal(F32(25f, 0.5f, 0f, 2f, 0f, 0.25f, 0f, 4f, 0f), Slice(b.Last, 8, 36));
                 Assert.Equal(new byte[] { 40, 41, 1 }, Slice(b.Last, 44, 3));
-                s.SetReply(0x80, 0x10, At(At(Reply(), 8, F32(2.5f, 0.125f, 7f, 0.5f, 1f, 0.25f, 2f, 0.75f, 0f)), 44, 50, 51, 52));
+                s.SetReply(0x80, 0x10, At(At(Reply(), 8, F32(2.5f, 0.125f, 7f, 0.0002f, 1f, 0.25f, 2f, 0.0007f, 0f)), 44, 50, 51, 52));
                 var got = new sPoKeysPE();
                 Assert.True(d.PE_GetParameters(ref got));
-                Assert.Equal(new[] { 2500, 125, 7000, 500000, 1000000, 250000, 2000000, 750000, 0 },
+                Assert.Equal(new[] { 2500, 125, 7000, 200, 1000000, 250000, 2000000, 700, 0 },
                     new[] { got.MaxSpeed.x, got.MaxSpeed.y, got.MaxSpeed.z, got.MaxAcceleration.x, got.MaxAcceleration.y, got.MaxAcceleration.z,
                             got.MaxDecceleration.x, got.MaxDecceleration.y, got.MaxDecceleration.z });
                 Assert.Equal(new byte[] { 50, 51, 52 }, new[] { got.HomingSpeed, got.HomingReturnSpeed, got.EmergencySwitchPolarity });
@@ -238,6 +238,7 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.Equal(new byte[] { 0x10, 0x21, 0x11, 0x21, 0x22 }, r.Select(q => q[2]).ToArray());
                 Assert.Equal(0x05, r[2][8]);
                 Assert.Equal(3, r[3][3]);
+                Assert.Equal(0x10, r[4][3]);    // only axis 4 in the move mask
                 Assert.Equal(-300, BitConverter.ToInt32(r[4], 8 + 16));
                 Assert.True(d.PEv2_MovePV(0x05, new[] { 100, 0, -200, 0, 0, 0, 0, 0 }, new[] { 1f, 0, 0.5f, 0, 0, 0, 0, 0 }));
                 Head(b.Last, 0x85, 0x23, 0x05);

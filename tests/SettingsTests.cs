@@ -153,12 +153,12 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.Equal(Ats(19, 3), new[] { reports.bValueFormat, reports.bValueDelimiter, reports.bLineDelimiter });
                 Assert.Equal(Ats(8, 50), reports.bRequestHeader.Skip(200));
                 b.StandIn.ClearReceived();
-                reports = new sPoKeysReportsServerSettings { iUpdateRate = 0x0102, bServerIP = new byte[] { 192, 168, 1, 20 }, bRequestType = 7, bValueFormat = 1, bValueDelimiter = 2, bLineDelimiter = 3, bRequestHeader = Enumerable.Range(0, 250).Select(i => (byte)i).ToArray() };
+                reports = new sPoKeysReportsServerSettings { iUpdateRate = 0x0102, bServerIP = new byte[] { 192, 168, 1, 20 }, bRequestType = 7, bValueFormat = 1, bValueDelimiter = 2, bLineDelimiter = 3, iPortNumber = 8080, bRequestHeader = Enumerable.Range(0, 250).Select(i => (byte)i).ToArray() };
                 Assert.True(d.SetReportsServerSettings(ref reports));
                 var sent = b.StandIn.Requests;
                 Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F }, sent.Select(r => r[2]));
                 Assert.Equal(new byte[] { 0x02, 0x01, 192, 168, 1, 20, 7 }, Bytes(sent[0], 8, 7));
-                Assert.Equal(new byte[] { 1, 2, 3 }, Bytes(sent[0], 19, 3));
+                Assert.Equal(new byte[] { 0, 0, 0x90, 0x1F, 1, 2, 3 }, Bytes(sent[0], 15, 7));   // port where the getter reads it
                 Assert.Equal(reports.bRequestHeader.Skip(200), Bytes(sent[5], 8, 50));
 
                 // Cosm (also request 0xEF): settings at 0x00, API key pages at 0x01 and 0x02.
@@ -258,6 +258,11 @@ namespace PoKeysDevice_DLL.Tests
                     Assert.Equal(new byte[] { 0xBB, call.Item1, 0xAA, 0x55, 0, 0 }, Bytes(req, 0, 6));
                     Assert.Equal(BoardStandIn.Checksum(req), req[7]);
                 }
+
+                // Their replies are skipped: the next request on this connection gets its own.
+                int serial = 0, major = 0, minor = 0;
+                Assert.True(b.Device.GetDeviceIDEx(ref serial, ref major, ref minor));
+                Assert.Equal(12345, serial);
             }
         }
 
