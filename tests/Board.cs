@@ -38,6 +38,18 @@ namespace PoKeysDevice_DLL.Tests
             return StandIn.Requests.Last(r => r[1] == type && (byte2 < 0 || r[2] == byte2));
         }
 
+        /// <summary>Sets the board's device-ID reply: an extended ID of this hardware type.</summary>
+        public void ReportsType(eDeviceTypes type)
+        {
+            var id = new byte[62];
+            "PKEx".Select(c => (byte)c).ToArray().CopyTo(id, 6);   // bytes 8..11
+            BitConverter.GetBytes(31234u).CopyTo(id, 10);           // serial, bytes 12..15
+            id[14] = 4;                                              // firmware 4.5
+            id[15] = 5;
+            id[16] = (byte)type;                                     // byte 18
+            StandIn.SetReply(0x00, id);
+        }
+
         public void Dispose()
         {
             Device.DisconnectDevice();

@@ -29,18 +29,6 @@ namespace PoKeysDevice_DLL.Tests
             return new[] { request[1], request[2], request[3], request[4], request[5] };
         }
 
-        // The device-ID reply of a board with an extended ID of this hardware type.
-        static void ReportsType(Board b, eDeviceTypes type)
-        {
-            var id = new byte[62];
-            "PKEx".Select(c => (byte)c).ToArray().CopyTo(id, 6);   // bytes 8..11
-            BitConverter.GetBytes(31234u).CopyTo(id, 10);           // serial, bytes 12..15
-            id[14] = 4;                                              // firmware 4.5
-            id[15] = 5;
-            id[16] = (byte)type;                                     // byte 18
-            b.StandIn.SetReply(0x00, id);
-        }
-
         static void RefusedUnsent(Board b, Func<bool> call)
         {
             b.StandIn.ClearReceived();
@@ -183,7 +171,7 @@ namespace PoKeysDevice_DLL.Tests
             }
             using (var b = new Board())
             {
-                ReportsType(b, eDeviceTypes.PoKeys57E);
+                b.ReportsType(eDeviceTypes.PoKeys57E);
                 Assert.Equal(4096, b.Device.GetAnalogValueMax());
             }
         }
@@ -208,7 +196,7 @@ namespace PoKeysDevice_DLL.Tests
         {
             using (var b = new Board())
             {
-                ReportsType(b, eDeviceTypes.PoKeys57E);
+                b.ReportsType(eDeviceTypes.PoKeys57E);
 
                 b.StandIn.SetReply(0xCF, new byte[] { 0x78, 0x56, 0x34, 0xF2 });
                 uint ticks = 0;
@@ -264,7 +252,7 @@ namespace PoKeysDevice_DLL.Tests
         {
             using (var b = new Board())
             {
-                ReportsType(b, eDeviceTypes.PoKeys57E);
+                b.ReportsType(eDeviceTypes.PoKeys57E);
                 Assert.Equal(25000000, b.Device.GetPWMFrequency());
 
                 // Payload: byte 0 enable bits, bytes 1..24 six 32-bit duties, bytes 25..28 period.
