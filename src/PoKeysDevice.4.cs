@@ -605,7 +605,7 @@ namespace PoKeysDevice_DLL
                 deviceData.deviceIsBootloader = false;
 
                 GetUserID(ref deviceData.UserID);
-                if (!GetUserDeviceName(ref deviceData.DeviceName)) this.deviceName = "";
+                if (!GetUserDeviceName(ref deviceData.DeviceName)) deviceData.DeviceName = "";
                 GetBuildDate(ref deviceData.BuildDate);
 
                 //decode identifiers

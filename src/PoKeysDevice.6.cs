@@ -46,7 +46,7 @@ namespace PoKeysDevice_DLL
 			status = SendRequestEx(192, 1, 0, 0, 0, ref request, ref response);
 			// The additional options go out only after the main pin configuration has been
 			// accepted. If the first send fails, the second is skipped and false is returned.
-			status = status && SendRequestEx(192, 0, 2, 0, 0, ref additionalPinOptionsRequest, ref response);
+			status = status && SendRequestEx(192, 1, 1, 0, 0, ref additionalPinOptionsRequest, ref response);
 			return status;
 		}
 

@@ -251,9 +251,8 @@ namespace PoKeysDevice_DLL
 			byte[] buffer = new byte[10];
 			if (moduleID > 9) return false;
 			if (outputID > 7) return false;
-			// The result of this read is ignored. If it fails, the buffer keeps whatever
-			// AuxilaryBusGetData left in it, and those bytes are written back.
-			AuxilaryBusGetData(ref buffer);
+			// If this read fails, nothing is written back.
+			if (!AuxilaryBusGetData(ref buffer)) return false;
 			if (outputState) buffer[moduleID] |= (byte)(1 << outputID);
 			else buffer[moduleID] &= (byte)(~(1 << outputID));
 			return AuxilaryBusSetData(auxilaryBusEnabled, buffer);
@@ -907,9 +906,8 @@ namespace PoKeysDevice_DLL
 
             bool retVal = SendRequestEx(221, 0x60, 0x10, moduleID, 0, ref sData, ref buffer);
             Thread.Sleep(10);
-            // The first request's result is overwritten, so only the second request decides
-            // retVal.
-            retVal = SendRequestEx(221, 0x60, 0x30, moduleID, 0, ref sData, ref buffer);
+            // Both requests must succeed.
+            retVal &= SendRequestEx(221, 0x60, 0x30, moduleID, 0, ref sData, ref buffer);
             if (buffer[0] == 0)	intensity = buffer[1];
 			else return false;
             return retVal;

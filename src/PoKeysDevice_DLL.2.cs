@@ -1075,9 +1075,9 @@ namespace PoKeysDevice_DLL
 			// The name goes in four requests with sub-index 0..3, two characters each except the
 			// last, which carries one.
 			result = SendRequest(148, macroID, 0, (byte)nameChars[0], (byte)nameChars[1], ref inReport);
-			result = SendRequest(148, macroID, 1, (byte)nameChars[2], (byte)nameChars[3], ref inReport);
-			result = SendRequest(148, macroID, 2, (byte)nameChars[4], (byte)nameChars[5], ref inReport);
-			result = SendRequest(148, macroID, 3, (byte)nameChars[6], 0, ref inReport);
+			result &= SendRequest(148, macroID, 1, (byte)nameChars[2], (byte)nameChars[3], ref inReport);
+			result &= SendRequest(148, macroID, 2, (byte)nameChars[4], (byte)nameChars[5], ref inReport);
+			result &= SendRequest(148, macroID, 3, (byte)nameChars[6], 0, ref inReport);
 			if (inReport[3] == 0) return result;
 			return false;
 		}
@@ -1196,9 +1196,7 @@ namespace PoKeysDevice_DLL
 			for (int j = 0; j < 8; j++) activeMacros[48 + j] = (inReport[2] & (1 << j)) > 0;
 			for (int j = 0; j < 8; j++) activeMacros[40 + j] = (inReport[3] & (1 << j)) > 0;
 			for (int j = 0; j < 8; j++) activeMacros[32 + j] = (inReport[4] & (1 << j)) > 0;
-			// This assignment replaces the first request's result, so only the second request's
-			// outcome is returned.
-			result = SendRequest(154, 1, 0, 0, 0, ref inReport);
+			result &= SendRequest(154, 1, 0, 0, 0, ref inReport);
 			for (int j = 0; j < 8; j++) activeMacros[24 + j] = (inReport[1] & (1 << j)) > 0;
 			for (int j = 0; j < 8; j++) activeMacros[16 + j] = (inReport[2] & (1 << j)) > 0;
 			for (int j = 0; j < 8; j++) activeMacros[8 + j] = (inReport[3] & (1 << j)) > 0;

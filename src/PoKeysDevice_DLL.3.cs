@@ -354,10 +354,7 @@ namespace PoKeysDevice_DLL
                 bool[] tempMacroMapping = new bool[128];
                 bool[] tempTrigMapping = new bool[128];
 
-                // Plain assignment, not &=, so this result replaces any failure recorded by the
-                // earlier steps of this call. The same holds for the matrix keyboard write and the
-                // key status read below.
-                result = GetMatrixKeyboardConfiguration_TriggerSupport(ref devStat.matrixKB.matrixKBconfiguration, ref devStat.matrixKB.matrixKBwidth, ref devStat.matrixKB.matrixKBheight, ref devStat.matrixKB.matrixKBrowsPins, ref devStat.matrixKB.matrixKBcolumnsPins, ref tempMacroMapping, ref devStat.matrixKB.keyMappingKeyCode, ref devStat.matrixKB.keyMappingKeyModifier, ref tempTrigMapping, ref devStat.matrixKB.keyMappingKeyCodeUp, ref devStat.matrixKB.keyMappingKeyModifierUp);
+                result &= GetMatrixKeyboardConfiguration_TriggerSupport(ref devStat.matrixKB.matrixKBconfiguration, ref devStat.matrixKB.matrixKBwidth, ref devStat.matrixKB.matrixKBheight, ref devStat.matrixKB.matrixKBrowsPins, ref devStat.matrixKB.matrixKBcolumnsPins, ref tempMacroMapping, ref devStat.matrixKB.keyMappingKeyCode, ref devStat.matrixKB.keyMappingKeyModifier, ref tempTrigMapping, ref devStat.matrixKB.keyMappingKeyCodeUp, ref devStat.matrixKB.keyMappingKeyModifierUp);
                 for (i = 0; i < 128; i++)
                 {
                     devStat.matrixKB.macroMappingOptions[i] = (byte)(tempMacroMapping[i] ? 1 : 0);
@@ -375,13 +372,13 @@ namespace PoKeysDevice_DLL
                     tempMacroMapping[i] = (devStat.matrixKB.macroMappingOptions[i] > 0);
                     tempTrigMapping[i] = (devStat.matrixKB.keyMappingTriggeredKey[i] > 0);
                 }
-                result = SetMatrixKeyboardConfiguration_TriggerSupport(ref devStat.matrixKB.matrixKBconfiguration, ref devStat.matrixKB.matrixKBwidth, ref devStat.matrixKB.matrixKBheight, ref devStat.matrixKB.matrixKBrowsPins, ref devStat.matrixKB.matrixKBcolumnsPins, ref tempMacroMapping, ref devStat.matrixKB.keyMappingKeyCode, ref devStat.matrixKB.keyMappingKeyModifier, ref tempTrigMapping, ref devStat.matrixKB.keyMappingKeyCodeUp, ref devStat.matrixKB.keyMappingKeyModifierUp);
+                result &= SetMatrixKeyboardConfiguration_TriggerSupport(ref devStat.matrixKB.matrixKBconfiguration, ref devStat.matrixKB.matrixKBwidth, ref devStat.matrixKB.matrixKBheight, ref devStat.matrixKB.matrixKBrowsPins, ref devStat.matrixKB.matrixKBcolumnsPins, ref tempMacroMapping, ref devStat.matrixKB.keyMappingKeyCode, ref devStat.matrixKB.keyMappingKeyModifier, ref tempTrigMapping, ref devStat.matrixKB.keyMappingKeyCodeUp, ref devStat.matrixKB.keyMappingKeyModifierUp);
             }
 
             if ((command & ePoKeysDLLOperations.GetMatrixKeyboardKeysStatus) > 0)
             {
                 bool[] tempTrigMapping = new bool[128];
-                result = GetMatrixKeyboardKeyStatus(ref tempTrigMapping);
+                result &= GetMatrixKeyboardKeyStatus(ref tempTrigMapping);
                 for (i = 0; i < 128; i++)
                 {
                     devStat.matrixKB.matrixKBvalues[i] = (byte)(tempTrigMapping[i] ? 1 : 0);

@@ -500,15 +500,15 @@ namespace PoKeysDevice_DLL
             int day = inBuffer[0x0C];
             int month = inBuffer[0x0D];
             int year = inBuffer[0x10] + (inBuffer[0x11] << 8);
-            // An impossible combination, such as month 0, makes the DateTime constructor throw.
-            // The exception is discarded, deviceTime keeps the caller's value and the method still
-            // returns true.
+            // An impossible combination, such as month 0, makes the DateTime constructor throw:
+            // deviceTime keeps the caller's value and the method returns false.
             try
             {
                 deviceTime = new System.DateTime(year, month, day, hour, minute, second);
             }
             catch
             {
+                return false;
             }
             return true;
         }

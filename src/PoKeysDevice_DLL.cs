@@ -608,9 +608,9 @@ namespace PoKeysDevice_DLL
             if (cFast)
             {
                 byte[] localRequest = new byte[64];
-                // The bulk reply is ignored. HID sending continues after it whenever the handle
-                // exists.
+                // The bulk reply is ignored.
                 SendRequestFast(OutPacket, ref localRequest);
+                return;
             }
 
             if (_HIDHandle == null)
@@ -1008,8 +1008,8 @@ namespace PoKeysDevice_DLL
             sPoKeysPEv2 PEstruct = new sPoKeysPEv2();
             PEstruct.param1 = (byte)axis;
             // The rest of the axis configuration is read first so that the write keeps the fields
-            // not changed here.
-            PEv2_GetAxisConfiguration(ref PEstruct);
+            // not changed here; if that read fails, nothing is written.
+            if (!PEv2_GetAxisConfiguration(ref PEstruct)) return false;
 
             PEstruct.AxesConfig[axis] = axisConfig;
             PEstruct.AxesSwitchConfig[axis] = axisSwitchConfig;
@@ -1024,7 +1024,7 @@ namespace PoKeysDevice_DLL
 
             sPoKeysPEv2 PEstruct = new sPoKeysPEv2();
             PEstruct.param1 = (byte)axis;
-            PEv2_GetAxisConfiguration(ref PEstruct);
+            if (!PEv2_GetAxisConfiguration(ref PEstruct)) return false;
 
             PEstruct.MaxAcceleration[axis] = acceleration;
             PEstruct.MaxDecceleration[axis] = deceleration;
@@ -1042,7 +1042,7 @@ namespace PoKeysDevice_DLL
 
             sPoKeysPEv2 PEstruct = new sPoKeysPEv2();
             PEstruct.param1 = (byte)axis;
-            PEv2_GetAxisConfiguration(ref PEstruct);
+            if (!PEv2_GetAxisConfiguration(ref PEstruct)) return false;
 
             byte axConfig = PEstruct.AxesConfig[axis];
             // 13 is binary 1101, bits 0, 2 and 3. A position move needs all three set in the axis
@@ -1078,7 +1078,7 @@ namespace PoKeysDevice_DLL
 
             sPoKeysPEv2 PEstruct = new sPoKeysPEv2();
             PEstruct.param1 = (byte)axis;
-            ok &= PEv2_GetAxisConfiguration(ref PEstruct);
+            if (!PEv2_GetAxisConfiguration(ref PEstruct)) return false;
 
             byte axConfig = PEstruct.AxesConfig[axis];
             byte mask = 13;
@@ -1111,7 +1111,7 @@ namespace PoKeysDevice_DLL
 
             sPoKeysPEv2 PEstruct = new sPoKeysPEv2();
             PEstruct.param1 = (byte)axis;
-            ok &= PEv2_GetAxisConfiguration(ref PEstruct);
+            if (!PEv2_GetAxisConfiguration(ref PEstruct)) return false;
 
             byte axConfig = PEstruct.AxesConfig[axis];
             byte mask = 13;
@@ -1145,7 +1145,7 @@ namespace PoKeysDevice_DLL
             sPoKeysPEv2 PEstruct = new sPoKeysPEv2();
             // The current outputs are read first so that only the bit for outputIndex changes.
             // outputIndex 3 sets or clears bit value 8.
-            PEv2_ExternalOutputsGet(ref PEstruct);
+            if (!PEv2_ExternalOutputsGet(ref PEstruct)) return false;
 
             if (state)
                 PEstruct.ExternalOCOutputs |= (byte)(1 << outputIndex);

@@ -789,7 +789,9 @@ namespace PoKeysDevice_DLL
             AutoPingcheck = false;
             if (AutoPingThread != null)
             {
-                AutoPingThread.Abort();
+                // The thread ends after its current ping, so a request it has started completes
+                // and releases the connection.
+                AutoPingThread.Join();
                 AutoPingThread = null;
             }
         }

@@ -17,6 +17,11 @@ namespace PoKeysDevice_DLL
             {
                 components.Dispose();
             }
+            if (disposing && (temp != null))
+            {
+                g.Dispose();
+                temp.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -77,9 +77,9 @@ namespace PoKeysDevice_DLL
             ay = new Pen(Color.Green);
             az = new Pen(Color.Red);
 
-            g.DrawLine(new Pen(Color.Gray), new Point(0, start_x + offst), new Point(historyLength, start_x + offst));
-            g.DrawLine(new Pen(Color.Gray), new Point(0, start_y + offst), new Point(historyLength, start_y + offst));
-            g.DrawLine(new Pen(Color.Gray), new Point(0, start_z + offst), new Point(historyLength, start_z + offst));
+            g.DrawLine(Pens.Gray, new Point(0, start_x + offst), new Point(historyLength, start_x + offst));
+            g.DrawLine(Pens.Gray, new Point(0, start_y + offst), new Point(historyLength, start_y + offst));
+            g.DrawLine(Pens.Gray, new Point(0, start_z + offst), new Point(historyLength, start_z + offst));
 
             for (int offset = 0; offset < historyLength; offset++)
             {
@@ -95,7 +95,12 @@ namespace PoKeysDevice_DLL
                 g.DrawLine(az, new Point(offset, start_z + offst - slots[i].z * 2), new Point(offset, start_z + offst));
             }
 
-            picPulses.CreateGraphics().DrawImage(temp, new Point(0, 0));
+            ax.Dispose();
+            ay.Dispose();
+            az.Dispose();
+
+            using (Graphics screen = picPulses.CreateGraphics())
+                screen.DrawImage(temp, new Point(0, 0));
 
         }
     }

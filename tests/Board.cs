@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using PoKeysDevice_DLL;
 using Stubs;
 using Xunit;
@@ -54,6 +58,73 @@ namespace PoKeysDevice_DLL.Tests
         {
             Device.DisconnectDevice();
             StandIn.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A one-connection TCP board on 127.0.0.1 that records each 64-byte request and answers it
+    /// with whatever 'answer' builds, after an optional delay.
+    /// </summary>
+    public sealed class FakeBoard : IDisposable
+    {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly Func<byte[], byte[]> answer;
+        readonly int delayMs;
+        readonly List<byte[]> requests = new List<byte[]>();
+        readonly Thread thread;
+
+        public FakeBoard(Func<byte[], byte[]> answer, int delayMs = 0)
+        {
+            this.answer = answer;
+            this.delayMs = delayMs;
+            listener.Start();
+            thread = new Thread(Serve) { IsBackground = true };
+            thread.Start();
+        }
+
+        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+        /// <summary>A PoKeysDevice connected to this board over TCP.</summary>
+        public PoKeysDevice Connect()
+        {
+            var d = new PoKeysDevice();
+            Assert.True(d.ConnectToNetworkDevice("127.0.0.1:" + Port));
+            return d;
+        }
+
+        public List<byte[]> Requests { get { lock (requests) return requests.ToList(); } }
+
+        void Serve()
+        {
+            try
+            {
+                using (var c = listener.AcceptTcpClient())
+                {
+                    c.NoDelay = true;
+                    var s = c.GetStream();
+                    var buf = new byte[64];
+                    while (true)
+                    {
+                        for (int got = 0; got < 64; )
+                        {
+                            int n = s.Read(buf, got, 64 - got);
+                            if (n <= 0) return;
+                            got += n;
+                        }
+                        var req = (byte[])buf.Clone();
+                        lock (requests) requests.Add(req);
+                        if (delayMs > 0) Thread.Sleep(delayMs);
+                        s.Write(answer(req), 0, 64);
+                    }
+                }
+            }
+            catch { }
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            thread.Join(1000);
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using PoKeysDevice_DLL;
@@ -257,6 +255,22 @@ namespace PoKeysDevice_DLL.Tests
             }
         }
 
+        [Fact]
+        public void J30_ComExecuteInner_AFailedStepFailsTheCall_EvenWithAMatrixKeyboardStepAfterIt()
+        {
+            // every reply to the analog-inputs read carries a bad checksum
+            var board = new BoardStandIn();
+            using (var fake = new FakeBoard(req => { var r = board.BuildReply(req); if (req[1] == 58) r[7]++; return r; }))
+            {
+                var d = fake.Connect();
+                var st = NewStatus();
+                var ops = ePoKeysDLLOperations.GetAnalogPinValues | ePoKeysDLLOperations.GetMatrixKeyboardConfiguration;
+                Assert.False(d.COM_ExecuteInner(ref st, ops));
+                Assert.Contains(fake.Requests, r => r[1] == 202);
+                d.DisconnectDevice();
+            }
+        }
+
         // ---- J31 real-time mode and debug values ----
 
         [Fact]
@@ -318,7 +332,7 @@ namespace PoKeysDevice_DLL.Tests
             // latency: a board that answers correctly after 60 ms, short and extended requests
             using (var slow = new FakeBoard(req => Reply(req, 2, 1, 2, 3, 4), 60))
             {
-                var d = Connect(slow);
+                var d = slow.Connect();
                 int v = 0;
                 Assert.True(d.GetDebugValue(1, ref v));
                 Assert.InRange(d.GetLastCommandLatency(), 50, 450);
@@ -337,7 +351,7 @@ namespace PoKeysDevice_DLL.Tests
             // every reply is right but for byte 7
             using (var fake = new FakeBoard(req => { var r = Reply(req, 2, 0x81, 0x23, 0x45, 0x67); r[7]++; return r; }))
             {
-                var d = Connect(fake);
+                var d = fake.Connect();
                 int v = 0;
                 Assert.False(d.GetDebugValue(5, ref v));
                 Assert.Equal(0, v);
@@ -355,7 +369,7 @@ namespace PoKeysDevice_DLL.Tests
             // every reply is well formed but carries the next request ID
             using (var fake = new FakeBoard(req => { var q = (byte[])req.Clone(); q[6]++; return Reply(q, 2, 0x81, 0x23, 0x45, 0x67); }))
             {
-                var d = Connect(fake);
+                var d = fake.Connect();
                 d.EthernetRequestTimeout = 50;
                 var watch = Stopwatch.StartNew();
                 int v = 0;
@@ -400,13 +414,6 @@ namespace PoKeysDevice_DLL.Tests
             return all;
         }
 
-        static PoKeysDevice Connect(FakeBoard fake)
-        {
-            var d = new PoKeysDevice();
-            Assert.True(d.ConnectToNetworkDevice("127.0.0.1:" + fake.Port));
-            return d;
-        }
-
         static IntPtr ToPtr(object s)
         {
             IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(s.GetType()));
@@ -440,65 +447,6 @@ namespace PoKeysDevice_DLL.Tests
                 LCD = new sPoKeysLCD { line1 = n(24), line2 = n(24), line3 = n(24), line4 = n(24) },
                 PoExtBusData = n(10),
             };
-        }
-
-        /// <summary>
-        /// A one-connection TCP board on 127.0.0.1 that records each 64-byte request and answers it
-        /// with whatever 'answer' builds, after an optional delay.
-        /// </summary>
-        sealed class FakeBoard : IDisposable
-        {
-            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            readonly Func<byte[], byte[]> answer;
-            readonly int delayMs;
-            readonly List<byte[]> requests = new List<byte[]>();
-            readonly Thread thread;
-
-            public FakeBoard(Func<byte[], byte[]> answer, int delayMs = 0)
-            {
-                this.answer = answer;
-                this.delayMs = delayMs;
-                listener.Start();
-                thread = new Thread(Serve) { IsBackground = true };
-                thread.Start();
-            }
-
-            public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
-
-            public List<byte[]> Requests { get { lock (requests) return requests.ToList(); } }
-
-            void Serve()
-            {
-                try
-                {
-                    using (var c = listener.AcceptTcpClient())
-                    {
-                        c.NoDelay = true;
-                        var s = c.GetStream();
-                        var buf = new byte[64];
-                        while (true)
-                        {
-                            for (int got = 0; got < 64; )
-                            {
-                                int n = s.Read(buf, got, 64 - got);
-                                if (n <= 0) return;
-                                got += n;
-                            }
-                            var req = (byte[])buf.Clone();
-                            lock (requests) requests.Add(req);
-                            if (delayMs > 0) Thread.Sleep(delayMs);
-                            s.Write(answer(req), 0, 64);
-                        }
-                    }
-                }
-                catch { }
-            }
-
-            public void Dispose()
-            {
-                listener.Stop();
-                thread.Join(1000);
-            }
         }
     }
 }

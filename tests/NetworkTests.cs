@@ -112,5 +112,22 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.False(device.ConnectToNetworkDevice("127.0.0.1:70000"));
             }
         }
+
+        [Fact]
+        public void J3_StopAutoPinging_WhileAPingWaitsForItsReply_LeavesTheConnectionUsable()
+        {
+            var board = new BoardStandIn { Serial = 4321 };
+            using (var slow = new FakeBoard(board.BuildReply, 300))
+            {
+                var device = slow.Connect();
+                device.StartAutoPingingNetworkDevice();
+                Thread.Sleep(100); // the first ping is out, its reply 200 ms away
+                device.StopAutoPingingNetworkDevice();
+                int serial = 0, major = 0, minor = 0;
+                Assert.True(device.GetDeviceIDEx(ref serial, ref major, ref minor));
+                Assert.Equal(4321, serial);
+                device.DisconnectDevice();
+            }
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using PoKeysDevice_DLL;
+using Stubs;
 using Xunit;
 
 namespace PoKeysDevice_DLL.Tests
@@ -517,6 +518,20 @@ namespace PoKeysDevice_DLL.Tests
                 Assert.False(b.Device.AuxilaryBusSetData(1, 10, 0, true));
                 Assert.False(b.Device.AuxilaryBusSetData(1, 0, 8, true));
                 Assert.Empty(b.StandIn.Requests);
+            }
+        }
+
+        [Fact]
+        public void J18_AuxBusOneOutput_WhenTheReadFails_WritesNothingBack()
+        {
+            // every reply to the module-state read carries a bad checksum
+            var board = new BoardStandIn();
+            using (var fake = new FakeBoard(req => { var r = board.BuildReply(req); if (req[1] == 218 && req[2] == 2) r[7]++; return r; }))
+            {
+                var d = fake.Connect();
+                Assert.False(d.AuxilaryBusSetData(1, 3, 5, true));
+                Assert.DoesNotContain(fake.Requests, r => r[1] == 218 && r[2] == 1);
+                d.DisconnectDevice();
             }
         }
 
