@@ -752,14 +752,14 @@ namespace PoKeysDevice_DLL
             chars[2] = (char)Buff[3];
             chars[3] = (char)Buff[4];
 
-            result = SendRequest(4, 1, 0, 0, 0, ref Buff);
+            result &= SendRequest(4, 1, 0, 0, 0, ref Buff);
 
             chars[4] = (char)Buff[1];
             chars[5] = (char)Buff[2];
             chars[6] = (char)Buff[3];
             chars[7] = (char)Buff[4];
 
-            result = SendRequest(4, 2, 0, 0, 0, ref Buff);
+            result &= SendRequest(4, 2, 0, 0, 0, ref Buff);
 
             chars[8] = (char)Buff[1];
             chars[9] = (char)Buff[2];

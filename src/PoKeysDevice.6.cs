@@ -898,13 +898,14 @@ namespace PoKeysDevice_DLL
 		public virtual bool SetPWMOutputsFast(ref uint[] duty_values)
 		{
 			// Device types 0, 1 and 2 take the full set. The current enable bits and period are
-			// read back first, so that only the duty values change.
+			// read back first, so that only the duty values change; if that read fails, nothing is
+			// written.
 			if ((GetDeviceType() == 0) || (GetDeviceType() == 1) || (GetDeviceType() == 2))
 			{
 				bool[] channels = new bool[6];
 				uint period = 0;
 				uint[] duty = new uint[6];
-				GetPWMOutputs(ref channels, ref period, ref duty);
+				if (!GetPWMOutputs(ref channels, ref period, ref duty)) return false;
 				return SetPWMOutputs(ref channels, ref period, ref duty_values);
 			}
 			bool code = true;

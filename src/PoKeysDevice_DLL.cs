@@ -992,7 +992,7 @@ namespace PoKeysDevice_DLL
 
             PEstruct.EmergencySwitchPin = (byte)pinID;
             PEstruct.EmergencySwitchPolarity = (byte)pinPolarityInverted;
-            ok &= PEv2_SetupPulseEngine(ref PEstruct);
+            ok = ok && PEv2_SetupPulseEngine(ref PEstruct);
             return ok && PEv2_AdditionalParametersSet(ref PEstruct);
         }
 
