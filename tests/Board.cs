@@ -82,6 +82,16 @@ namespace PoKeysDevice_DLL.Tests
             thread.Start();
         }
 
+        /// <summary>
+        /// A board that answers as the stand-in does, but with a bad checksum in the reply to each
+        /// request 'fails' picks, so that request fails and the others go through.
+        /// </summary>
+        public static FakeBoard Failing(Func<byte[], bool> fails)
+        {
+            var standIn = new BoardStandIn();
+            return new FakeBoard(req => { var r = standIn.BuildReply(req); if (fails(req)) r[7]++; return r; });
+        }
+
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
         /// <summary>A PoKeysDevice connected to this board over TCP.</summary>

@@ -259,8 +259,7 @@ namespace PoKeysDevice_DLL.Tests
         public void J30_ComExecuteInner_AFailedStepFailsTheCall_EvenWithAMatrixKeyboardStepAfterIt()
         {
             // every reply to the analog-inputs read carries a bad checksum
-            var board = new BoardStandIn();
-            using (var fake = new FakeBoard(req => { var r = board.BuildReply(req); if (req[1] == 58) r[7]++; return r; }))
+            using (var fake = FakeBoard.Failing(req => req[1] == 58))
             {
                 var d = fake.Connect();
                 var st = NewStatus();

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using PoKeysDevice_DLL;
-using Stubs;
 using Xunit;
 
 namespace PoKeysDevice_DLL.Tests
@@ -525,8 +524,7 @@ namespace PoKeysDevice_DLL.Tests
         public void J18_AuxBusOneOutput_WhenTheReadFails_WritesNothingBack()
         {
             // every reply to the module-state read carries a bad checksum
-            var board = new BoardStandIn();
-            using (var fake = new FakeBoard(req => { var r = board.BuildReply(req); if (req[1] == 218 && req[2] == 2) r[7]++; return r; }))
+            using (var fake = FakeBoard.Failing(req => req[1] == 218 && req[2] == 2))
             {
                 var d = fake.Connect();
                 Assert.False(d.AuxilaryBusSetData(1, 3, 5, true));
