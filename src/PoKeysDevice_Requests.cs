@@ -149,7 +149,7 @@ namespace PoKeysDevice_DLL
         /// </summary>
         public bool SendRequestFast(byte[] Request, ref byte[] Response)
         {
-            uint pcbWritten = 0;
+            uint bytesRead = 0;
             bool Success = false;
 
             Success = fastInterface.SendViaBulkTransfer(ref Request, 64);
@@ -160,7 +160,7 @@ namespace PoKeysDevice_DLL
             {
                 for (int n = 0; n < 8; n++)
                 {
-                    fastInterface.ReadViaBulkTransfer(fastInterface.myDevInfo.bulkInPipe, 64, ref Response, ref pcbWritten, ref Success);
+                    fastInterface.ReadViaBulkTransfer(fastInterface.myDevInfo.bulkInPipe, 64, ref Response, ref bytesRead, ref Success);
                     if (!Success)
                         return false;
 
@@ -349,9 +349,7 @@ namespace PoKeysDevice_DLL
                 }
                 else
                 {
-                    Boolean Success;
-                    Success = fastInterface.SendViaBulkTransfer(ref OutPacket, 8);
-                    return Success;
+                    return fastInterface.SendViaBulkTransfer(ref OutPacket, 8);
                 }
             }
 
@@ -404,8 +402,6 @@ namespace PoKeysDevice_DLL
 
             try
             {
-                Boolean Success = false;
-
                 if (hidStream != null)
                     if (hidStream.CanRead)
                     {
@@ -423,7 +419,6 @@ namespace PoKeysDevice_DLL
                         for (int j = 0; j < 8; j++)
                             InPacket[j] = reportBuffer[j + 1];
 
-                        Success = true;
                         return true;
                     }
 
@@ -607,9 +602,9 @@ namespace PoKeysDevice_DLL
 
             if (cFast)
             {
-                byte[] localRequest = new byte[64];
+                byte[] localAnswer = new byte[64];
                 // The bulk reply is ignored.
-                SendRequestFast(OutPacket, ref localRequest);
+                SendRequestFast(OutPacket, ref localAnswer);
                 return;
             }
 
@@ -887,9 +882,7 @@ namespace PoKeysDevice_DLL
                 }
                 else
                 {
-                    Boolean Success;
-                    Success = fastInterface.SendViaBulkTransfer(ref OutPacket,64);
-                    return Success;
+                    return fastInterface.SendViaBulkTransfer(ref OutPacket,64);
                 }
             }
 
