@@ -19,10 +19,10 @@ namespace PoKeysDevice_DLL
             const string PATTERN = @"^([1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])(\.([0-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])){3}$";
 
             System.Text.RegularExpressions.Regex rx = new System.Text.RegularExpressions.Regex(PATTERN);
-            bool t = false;
-            if (addr == "") t = false;
-            else t = rx.IsMatch(addr);
-            return t;
+            bool valid = false;
+            if (addr == "") valid = false;
+            else valid = rx.IsMatch(addr);
+            return valid;
         }
         #endregion
 
@@ -137,7 +137,7 @@ namespace PoKeysDevice_DLL
 
                 for (Int32 i = 0; i < numEntries; i++)
                 {
-                    IntPtr cur = (IntPtr)((long)firstItemPtr + i * rowStructSize);
+                    IntPtr cur = (IntPtr)(firstItemPtr + i * rowStructSize);
                     MIB_IPADDRROW addrRow = (MIB_IPADDRROW)Marshal.PtrToStructure(cur, typeof(MIB_IPADDRROW));
                     addr[i] = (addrRow._address & addrRow._mask) | (~addrRow._mask);
                 }
@@ -296,11 +296,8 @@ namespace PoKeysDevice_DLL
                     {
                         // The socket is polled through Available, so Receive is called only when a
                         // datagram is waiting and never blocks the loop.
-                        int _AvailableData = EthDeviceDiscoveryClient.Available;
-                        if (_AvailableData > 0)
+                        if (EthDeviceDiscoveryClient.Available > 0)
                         {
-                            ASCIIEncoding ASCII = new ASCIIEncoding();   
-
                             byte[] recv = EthDeviceDiscoveryClient.Receive(ref EthDeviceDiscoveryEndpoint);
                             // 14-byte reply layout: [0] user ID, [1..2] serial (big-endian),
                             // [3..4] version major.minor, [5..8] device IP, [9] DHCP flag,
@@ -491,7 +488,7 @@ namespace PoKeysDevice_DLL
                     DisconnectDevice();
                     // Returns true even when the device did not answer. The result is in
                     // connectionOK, which GetConnectionProbeStatus reports.
-                    return true; ;
+                    return true;
                 }
                 connectionOK = true;
                 connectionAttemptComplete = true;
@@ -798,13 +795,13 @@ namespace PoKeysDevice_DLL
 
         void AutoPingVoid()
         {
-            byte retVal = 0;
+            byte cpuLoad = 0;
             // Pings once a second through GetLoadStatus. The thread ends when the device reports
             // disconnected or AutoPingcheck is cleared.
             while ((Connected() == true) && (AutoPingcheck))
             {
                 AddToLog("Ping");
-                GetLoadStatus(ref retVal);
+                GetLoadStatus(ref cpuLoad);
                 Thread.Sleep(1000);
             }
         }
