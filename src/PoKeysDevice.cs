@@ -124,8 +124,8 @@ namespace PoKeysDevice_DLL
                 // short name when it succeeds.
                 if (FWver > 34)
                 {
-                    string ueDeviceName = "";
-                    if (GetUserDeviceNameLong(ref ueDeviceName)) deviceName = ueDeviceName;
+                    string longDeviceName = "";
+                    if (GetUserDeviceNameLong(ref longDeviceName)) deviceName = longDeviceName;
                 }
                 deviceSerial = DeviceID;
                 deviceVersion = FWver;
@@ -298,8 +298,7 @@ namespace PoKeysDevice_DLL
             if (deviceExtendedID)
             {
                 //we don't know the names of the devices, but we might have gotten the device name data
-                eDeviceTypes dt = (eDeviceTypes)deviceExtended_HWType;
-                switch (dt)
+                switch ((eDeviceTypes)deviceExtended_HWType)
                 {
                     case eDeviceTypes.PoKeys57E: return OEMdata.OEMDeviceName57E;
                     case eDeviceTypes.PoKeys57U: return OEMdata.OEMDeviceName57U;
@@ -358,13 +357,13 @@ namespace PoKeysDevice_DLL
         {
             // GetDeviceType is called first even when the extended flag decides the result,
             // because its first call is what reads the device ID.
-            int GetDeviceType = this.GetDeviceType();
+            int deviceType = GetDeviceType();
             //we don't know the names of the devices, but we might have gotten the device name data
             if (deviceExtendedID)
             {
                 return deviceExtended_Bootloader;
             }
-            switch (GetDeviceType)
+            switch (deviceType)
             {
                 case (int)eDeviceTypes.PoKeys55_Recovery: return true;
                 case (int)eDeviceTypes.PoKeys56U_recovery: return true;
