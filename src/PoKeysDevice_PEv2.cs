@@ -224,7 +224,7 @@ namespace PoKeysDevice_DLL
         // setup output datagram:
         for (int i = 0; i < 8; i++)
         {
-            BitConverter.GetBytes((int)(referencePositions[i])).CopyTo(request, 0 + i * 4);
+            BitConverter.GetBytes(referencePositions[i]).CopyTo(request, 0 + i * 4);
             // Velocity is sent as a fraction of full scale in a UInt16. For example, 1.0 becomes
             // 65535 and 0.5 becomes 32767 after truncation. Values are expected in 0..1, and
             // nothing here range-checks them before the conversion.
@@ -412,7 +412,7 @@ namespace PoKeysDevice_DLL
             return false;
         
         int len;
-        int retry_counter = 0;
+        int chunkCounter = 0;
         // Data goes out in 56-byte chunks with a shorter last one. For example, 130 bytes become
         // chunks of 56, 56 and 18, with endPart 0, 0 and 1. Empty data sends nothing and still
         // returns true.
@@ -430,9 +430,9 @@ namespace PoKeysDevice_DLL
             
             // A progress line is printed once every 51 chunks. The percentage is the start offset
             // of the current chunk over the total length, in whole-number steps.
-            if ((++retry_counter) > 50)
+            if ((++chunkCounter) > 50)
             {
-                retry_counter = 0;
+                chunkCounter = 0;
                 Console.WriteLine((100 * i /data.Length).ToString() + "% - " + i.ToString() + " / " + data.Length);
             }
         }
@@ -1005,7 +1005,7 @@ namespace PoKeysDevice_DLL
         // A sensorType above 1 returns the raw value at byte 20 unconverted. Otherwise the value
         // at byte 12 is scaled by 60/8192, so 8192 gives 60.0 and 16384 gives 120.0.
         if (sensorType > 1)
-            SpindleRPM = ((double)spindlePeriod);
+            SpindleRPM = spindlePeriod;
         else
             SpindleRPM = (60.0 * encTicks) / 8192.0;
 
