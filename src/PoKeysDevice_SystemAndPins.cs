@@ -419,7 +419,7 @@ namespace PoKeysDevice_DLL
             byte[] Buff = new byte[8];
 
             bool result = SendRequest(0, 0, 0, 0, 0, ref Buff);
-            SerialNumber = (int)(Buff[1] * 256 + Buff[2]);
+            SerialNumber = Buff[1] * 256 + Buff[2];
             firmwareVersion = Buff[3];
 
             pinNum = 55;
@@ -505,8 +505,8 @@ namespace PoKeysDevice_DLL
                 SerialNumber = (int)BitConverter.ToUInt32(Buff2, 12);
                 deviceExtended_HWType = Buff2[18];
                 deviceExtended_Bootloader = Buff2[61] > 0 ? true : false;
-                firmwareVersionMajor = (int)Buff2[16];
-                firmwareVersionMinor = (int)Buff2[17];
+                firmwareVersionMajor = Buff2[16];
+                firmwareVersionMinor = Buff2[17];
                 if (((firmwareVersionMajor > 50)) || ((firmwareVersionMajor == 50) && (firmwareVersionMinor >= 38)))
                 {
                     byte[] deviceIDbuff = new byte[15];
@@ -578,13 +578,13 @@ namespace PoKeysDevice_DLL
                 deviceData.HWtype = Buff2[18];
                 deviceData.UserID = Buff2[19];
 
-                char[] chars1 = new char[11];
-                Array.Copy(Buff2, 20, chars1, 0, 11);
-                deviceData.BuildDate = new string(chars1);
+                char[] buildDateChars = new char[11];
+                Array.Copy(Buff2, 20, buildDateChars, 0, 11);
+                deviceData.BuildDate = new string(buildDateChars);
 
-                char[] chars2 = new char[10];
-                Array.Copy(Buff2, 31, chars2, 0, 10);
-                deviceData.DeviceName = new string(chars2);
+                char[] deviceNameChars = new char[10];
+                Array.Copy(Buff2, 31, deviceNameChars, 0, 10);
+                deviceData.DeviceName = new string(deviceNameChars);
 
                 deviceData.FWtype = Buff2[41];
                 deviceData.SecondaryFirmwareVersionMajor = Buff2[42];
@@ -1114,7 +1114,7 @@ namespace PoKeysDevice_DLL
 
             result = SendRequest(7, 10, 0, 0, 0, ref Buff);
 
-            result &= SendRequest(7, (byte)(((byte)(Buff[1] & 0xFE)) | (fastUSBenabled ? 1 : 0)), 0, 0, 0, ref Buff);
+            result &= SendRequest(7, (byte)((Buff[1] & 0xFE) | (fastUSBenabled ? 1 : 0)), 0, 0, 0, ref Buff);
 
             return result;
         }
