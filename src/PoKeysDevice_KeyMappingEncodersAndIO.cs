@@ -135,29 +135,29 @@ namespace PoKeysDevice_DLL
             bool b;
             // One 64-byte buffer is reused for all four transfers; each loop overwrites only bytes
             // 0..54, and the arrays must hold at least 55 entries or the copy throws.
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             for (int k = 0; k < 55; k++)
-                requestData1[k] = downKeyCodes[k];
+                requestData[k] = downKeyCodes[k];
 
             // Subcommands 0x01..0x04 send down codes, down modifiers, up codes and up modifiers in
             // that order; all four are sent even if an earlier one fails, and the results are
             // ANDed.
-            b = SendRequestEx(0xd7, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = SendRequestEx(0xd7, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
-                requestData1[k] = downKeyModifiers[k];
+                requestData[k] = downKeyModifiers[k];
 
-            b &= SendRequestEx(0xd7, 0x02, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
-
-            for (int k = 0; k < 55; k++)
-                requestData1[k] = upKeyCodes[k];
-
-            b &= SendRequestEx(0xd7, 0x03, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b &= SendRequestEx(0xd7, 0x02, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
-                requestData1[k] = upKeyModifiers[k];
+                requestData[k] = upKeyCodes[k];
 
-            b &= SendRequestEx(0xd7, 0x04, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b &= SendRequestEx(0xd7, 0x03, 0x00, 0x00, 0x00, ref requestData, ref responseData);
+
+            for (int k = 0; k < 55; k++)
+                requestData[k] = upKeyModifiers[k];
+
+            b &= SendRequestEx(0xd7, 0x04, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             return b;
         }
@@ -169,8 +169,8 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
-            b = SendRequestEx(0xd7, 0x15, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            byte[] requestData = new byte[64];
+            b = SendRequestEx(0xd7, 0x15, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             // The length comes back in the first payload byte of the extended response, not at
             // offset 1 as in the 8-byte replies.
             TriggeredKeyEventLength = responseData[0];
@@ -184,10 +184,10 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             // The value is sent unchecked; the 2 to 10 limit is left to the board.
-            requestData1[0] = TriggeredKeyEventLength;
-            b = SendRequestEx(0xd7, 0x14, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            requestData[0] = TriggeredKeyEventLength;
+            b = SendRequestEx(0xd7, 0x14, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             return b;
         }
 
@@ -204,25 +204,25 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             // The read subcommands 0x0b..0x0e mirror the write subcommands 0x01..0x04, and each
             // block is copied out before the next request overwrites responseData.
-            b = SendRequestEx(0xd7, 0x0b, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = SendRequestEx(0xd7, 0x0b, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
                 downKeyCodes[k] = responseData[k];
 
-            b &= SendRequestEx(0xd7, 0x0c, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b &= SendRequestEx(0xd7, 0x0c, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
                 downKeyModifiers[k] = responseData[k];
 
-            b &= SendRequestEx(0xd7, 0x0d, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b &= SendRequestEx(0xd7, 0x0d, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
                 upKeyCodes[k] = responseData[k];
 
-            b &= SendRequestEx(0xd7, 0x0e, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b &= SendRequestEx(0xd7, 0x0e, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
                 upKeyModifiers[k] = responseData[k];
@@ -240,18 +240,18 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             // Delay and rate tables go to two separate commands (0x21 and 0x22); subcommand 0x01
             // writes and 0x00 reads.
             for (int k = 0; k < 55; k++)
-                requestData1[k] = delays[k];
+                requestData[k] = delays[k];
 
-            b = SendRequestEx(0x21, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = SendRequestEx(0x21, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
-                requestData1[k] = rates[k];
+                requestData[k] = rates[k];
 
-            b &= SendRequestEx(0x22, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b &= SendRequestEx(0x22, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             return b;
         }
@@ -266,13 +266,13 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
-            b = SendRequestEx(0x21, 0x00, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            byte[] requestData = new byte[64];
+            b = SendRequestEx(0x21, 0x00, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
                 delays[k] = responseData[k];
 
-            b &= SendRequestEx(0x22, 0x00, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b &= SendRequestEx(0x22, 0x00, 0x00, 0x00, 0x00, ref requestData, ref responseData);
 
             for (int k = 0; k < 55; k++)
                 rates[k] = responseData[k];
@@ -814,7 +814,7 @@ namespace PoKeysDevice_DLL
             byte[] requestData = new byte[64];
             byte[] responseData = new byte[64];
             bool b = SendRequestEx(0x1c, 0xff, 0x00, 0x00, 0x00, ref requestData, ref responseData);
-            filter = ((int)responseData[0]) + (((int)responseData[1]) << 8) + (((int)responseData[2]) << 16) + (((int)responseData[3]) << 24);
+            filter = responseData[0] + (responseData[1] << 8) + (responseData[2] << 16) + (responseData[3] << 24);
             enabled = responseData[4];
             settings = responseData[5];
             return b;
@@ -834,9 +834,9 @@ namespace PoKeysDevice_DLL
             // The 32-bit tick count is little-endian starting at offset 1; the uint casts keep the
             // top byte from going negative.
             value = (uint)responseData[1];
-            value += (uint)((uint)responseData[2] << 8);
-            value += (uint)((uint)responseData[3] << 16);
-            value += (uint)((uint)responseData[4] << 24);
+            value += (uint)responseData[2] << 8;
+            value += (uint)responseData[3] << 16;
+            value += (uint)responseData[4] << 24;
             tickCounter = value;
             return b;
         }
@@ -874,13 +874,13 @@ namespace PoKeysDevice_DLL
                         // responseData, in that order, so each value lines up with the pin ID in
                         // the same slot.
                         b = b & SendRequestEx(0xd8, 0x00, 0x00, 0x00, 0x00, ref requestData, ref responseData);
-                        for (int iii = 0; iii < 13; iii++)
+                        for (int slot = 0; slot < 13; slot++)
                         {
-                            value = responseData[iii * 4];
-                            value += responseData[iii * 4 + 1] << 8;
-                            value += responseData[iii * 4 + 2] << 16;
-                            value += responseData[iii * 4 + 3] << 24;
-                            countersValues[requestData[iii]] = value;
+                            value = responseData[slot * 4];
+                            value += responseData[slot * 4 + 1] << 8;
+                            value += responseData[slot * 4 + 2] << 16;
+                            value += responseData[slot * 4 + 3] << 24;
+                            countersValues[requestData[slot]] = value;
                         }
                         lastBatchBlockIsDone = true;
                         counterIndex = 0;
@@ -895,13 +895,13 @@ namespace PoKeysDevice_DLL
                 // When no pin has a counter, this still sends one request, with all IDs 0, and
                 // writes slot 0 of countersValues.
                 b = b & SendRequestEx(0xd8, 0x00, 0x00, 0x00, 0x00, ref requestData, ref responseData);
-                for (int iii = 0; iii < 13; iii++)
+                for (int slot = 0; slot < 13; slot++)
                 {
-                    value = responseData[iii * 4];
-                    value += responseData[iii * 4 + 1] << 8;
-                    value += responseData[iii * 4 + 2] << 16;
-                    value += responseData[iii * 4 + 3] << 24;
-                    countersValues[requestData[iii]] = value;
+                    value = responseData[slot * 4];
+                    value += responseData[slot * 4 + 1] << 8;
+                    value += responseData[slot * 4 + 2] << 16;
+                    value += responseData[slot * 4 + 3] << 24;
+                    countersValues[requestData[slot]] = value;
                 }
             }
             return b;
@@ -1023,9 +1023,7 @@ namespace PoKeysDevice_DLL
         {
             byte[] requestData = new byte[64];
             byte[] responseData = new byte[64];
-            // The arguments are passed in swapped order: the input bits arrive in the array named
-            // requestData.
-            bool b = SendRequestEx(0xcc, 0x00, 0x00, 0x00, 0x00, ref responseData, ref requestData);
+            bool b = SendRequestEx(0xcc, 0x00, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             if (!b) return null;
             // 7 bytes of 8 bits give 56 states, but the join uses only the first 55.
             string[] states = new string[56];
@@ -1033,7 +1031,7 @@ namespace PoKeysDevice_DLL
                 for (int p = 0; p < 8; p++)
                 {
                     // Bit p of byte k is input k*8+p; for example, byte 1 bit 2 is input 10.
-                    if ((requestData[k] & (1 << p)) > 0) states[k * 8 + p] = "1"; else states[k * 8 + p] = "0";
+                    if ((responseData[k] & (1 << p)) > 0) states[k * 8 + p] = "1"; else states[k * 8 + p] = "0";
                 }
             return String.Join(separator, states, 0, 55);
 
@@ -1299,18 +1297,18 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             for (int k = 0; k < 6; k++)
             {
-                requestData1[k] = axesMapping[k];
+                requestData[k] = axesMapping[k];
             }
             for (int k = 0; k < 32; k++)
             {
                 // Buttons follow the six axis bytes, taking payload bytes 6..37; HAT pins follow
                 // at bytes 38..41.
-                requestData1[6 + k] = buttonsMapping[k];
+                requestData[6 + k] = buttonsMapping[k];
             }
-            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             return b;
         }
 
@@ -1324,20 +1322,20 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             for (int k = 0; k < 6; k++)
             {
-                requestData1[k] = axesMapping[k];
+                requestData[k] = axesMapping[k];
             }
             for (int k = 0; k < 32; k++)
             {
-                requestData1[6 + k] = buttonsMapping[k];
+                requestData[6 + k] = buttonsMapping[k];
             }
             for (int k = 0; k < 4; k++)
             {
-                requestData1[38 + k] = HATpins[k];
+                requestData[38 + k] = HATpins[k];
             }
-            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             return b;
         }
 
@@ -1350,8 +1348,8 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
-            b = SendRequestEx(0x60, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            byte[] requestData = new byte[64];
+            b = SendRequestEx(0x60, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             for (int k = 0; k < 6; k++)
             {
                 axesMapping[k] = responseData[k];
@@ -1375,8 +1373,8 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
-            b = SendRequestEx(0x60, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            byte[] requestData = new byte[64];
+            b = SendRequestEx(0x60, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             for (int k = 0; k < 6; k++)
             {
                 axesMapping[k] = responseData[k];
@@ -1403,24 +1401,24 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             for (int k = 0; k < 6; k++)
             {
-                requestData1[k] = axesMapping[k];
+                requestData[k] = axesMapping[k];
             }
             for (int k = 0; k < 32; k++)
             {
                 // Bit 0x80 marks a button as triggered, so button indexes must fit in 7 bits.
-                requestData1[6 + k] = (byte)(buttonsMappingDown[k] | ((!triggeredMappingEnabled[k]) ? 0x00 : 0x80));
+                requestData[6 + k] = (byte)(buttonsMappingDown[k] | ((!triggeredMappingEnabled[k]) ? 0x00 : 0x80));
             }
-            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             for (int k = 0; k < 32; k++)
             {
                 // The up mappings overwrite bytes 6..37 while the axis bytes stay from the first
                 // request; they are sent with 0x66 only if 0x65 succeeded.
-                requestData1[6 + k] = buttonsMappingUp[k];
+                requestData[6 + k] = buttonsMappingUp[k];
             }
-            b = b ? SendRequestEx(0x66, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData) : false;
+            b = b ? SendRequestEx(0x66, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData) : false;
             return b;
         }
 
@@ -1436,26 +1434,26 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
+            byte[] requestData = new byte[64];
             for (int k = 0; k < 6; k++)
             {
-                requestData1[k] = axesMapping[k];
+                requestData[k] = axesMapping[k];
             }
             for (int k = 0; k < 32; k++)
             {
-                requestData1[6 + k] = (byte)(buttonsMappingDown[k] | ((!triggeredMappingEnabled[k]) ? 0x00 : 0x80));
+                requestData[6 + k] = (byte)(buttonsMappingDown[k] | ((!triggeredMappingEnabled[k]) ? 0x00 : 0x80));
             }
             for (int k = 0; k < 4; k++)
             {
-                requestData1[38 + k] = HATpins[k];
+                requestData[38 + k] = HATpins[k];
             }
 
-            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = SendRequestEx(0x65, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             for (int k = 0; k < 32; k++)
             {
-                requestData1[6 + k] = buttonsMappingUp[k];
+                requestData[6 + k] = buttonsMappingUp[k];
             }
-            b = b ? SendRequestEx(0x66, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData) : false;
+            b = b ? SendRequestEx(0x66, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData) : false;
             return b;
         }
 
@@ -1470,8 +1468,8 @@ namespace PoKeysDevice_DLL
         {
             byte[] responseData = new byte[64];
             bool b;
-            byte[] requestData1 = new byte[64];
-            b = SendRequestEx(0x60, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            byte[] requestData = new byte[64];
+            b = SendRequestEx(0x60, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             for (int k = 0; k < 6; k++)
             {
                 axesMapping[k] = responseData[k];
@@ -1493,7 +1491,7 @@ namespace PoKeysDevice_DLL
                 }
             }
             // The up mappings come from 0x61 at the same offsets and are copied without masking.
-            b = b && SendRequestEx(0x61, 0x01, 0x00, 0x00, 0x00, ref requestData1, ref responseData);
+            b = b && SendRequestEx(0x61, 0x01, 0x00, 0x00, 0x00, ref requestData, ref responseData);
             for (int k = 0; k < 32; k++)
                 buttonsMappingUp[k] = responseData[6 + k];
             return b;
