@@ -258,26 +258,26 @@ namespace PoKeysDevice_DLL
 			bool status;
 			byte[] request = new byte[64];
 			status = SendRequestEx(224, 1, 0, 0, 0, ref request, ref response);
-			DHCPenabled = (byte)response[0];
-			IPAddress[0] = (byte)response[1];
-			IPAddress[1] = (byte)response[2];
-			IPAddress[2] = (byte)response[3];
-			IPAddress[3] = (byte)response[4];
-			currentIPaddress[0] = (byte)response[5];
-			currentIPaddress[1] = (byte)response[6];
-			currentIPaddress[2] = (byte)response[7];
-			currentIPaddress[3] = (byte)response[8];
+			DHCPenabled = response[0];
+			IPAddress[0] = response[1];
+			IPAddress[1] = response[2];
+			IPAddress[2] = response[3];
+			IPAddress[3] = response[4];
+			currentIPaddress[0] = response[5];
+			currentIPaddress[1] = response[6];
+			currentIPaddress[2] = response[7];
+			currentIPaddress[3] = response[8];
 			TCPTimeout = (ushort)(response[9] + (response[10] << 8));
 			// The gateway is at bytes 11 to 14 and the netmask at 15 to 18, in the same order that
 			// the setters write them.
-			gatewayIP[0] = (byte)response[11];
-			gatewayIP[1] = (byte)response[12];
-			gatewayIP[2] = (byte)response[13];
-			gatewayIP[3] = (byte)response[14];
-			netmask[0] = (byte)response[15];
-			netmask[1] = (byte)response[16];
-			netmask[2] = (byte)response[17];
-			netmask[3] = (byte)response[18];
+			gatewayIP[0] = response[11];
+			gatewayIP[1] = response[12];
+			gatewayIP[2] = response[13];
+			gatewayIP[3] = response[14];
+			netmask[0] = response[15];
+			netmask[1] = response[16];
+			netmask[2] = response[17];
+			netmask[3] = response[18];
 			return status;
 		}
 
