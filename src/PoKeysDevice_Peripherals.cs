@@ -312,7 +312,7 @@ namespace PoKeysDevice_DLL
 		public virtual bool AuxilaryBusGetData(ref byte auxilaryBusEnabled)
 		{
 			byte[] hidBuffer = new byte[8];
-			bool retVal = SendRequest((byte)218, 2, 0, 0, 0, ref hidBuffer, 0);
+			bool retVal = SendRequest(218, 2, 0, 0, 0, ref hidBuffer, 0);
 			auxilaryBusEnabled = hidBuffer[1];
 			return retVal;
 		}
@@ -336,7 +336,7 @@ namespace PoKeysDevice_DLL
 		public virtual bool AuxilaryBusGetData(ref byte auxilaryBusEnabled, ref byte auxilaryBusConnection)
 		{
 			byte[] hidBuffer = new byte[8];
-			bool retVal = SendRequest((byte)218, 2, 0, 0, 0, ref hidBuffer, 0);
+			bool retVal = SendRequest(218, 2, 0, 0, 0, ref hidBuffer, 0);
 			auxilaryBusEnabled = hidBuffer[1];
 			auxilaryBusConnection = hidBuffer[2];
 			return retVal;
@@ -345,14 +345,14 @@ namespace PoKeysDevice_DLL
 		public virtual bool AuxilaryBusPause()
 		{
 			byte[] hidBuffer = new byte[8];
-			bool retVal = SendRequest((byte)218, (byte)10, (byte)0, (byte)0, (byte)0, ref hidBuffer, 0);
+			bool retVal = SendRequest(218, 10, 0, 0, 0, ref hidBuffer, 0);
 			return retVal;
 		}
 
 		public virtual bool AuxilaryBusResume()
 		{
 			byte[] hidBuffer = new byte[8];
-			bool retVal = SendRequest((byte)218, (byte)11, (byte)0, (byte)0, (byte)0, ref hidBuffer, 0);
+			bool retVal = SendRequest(218, 11, 0, 0, 0, ref hidBuffer, 0);
 			return retVal;
 		}
 		#endregion
@@ -492,7 +492,7 @@ namespace PoKeysDevice_DLL
 		public virtual bool I2CSetStatus(bool activated)
 		{
 			byte[] hidBuffer = new byte[64];
-			bool retVal = SendRequest((byte)219, (byte)(activated ? 1 : 0), (byte)0, (byte)0, (byte)0, ref hidBuffer, 0);
+			bool retVal = SendRequest(219, (byte)(activated ? 1 : 0), 0, 0, 0, ref hidBuffer, 0);
 			return retVal;
 		}
 
@@ -620,7 +620,7 @@ namespace PoKeysDevice_DLL
 		public virtual bool prot1WireSetStatus(bool activated)
 		{
 			byte[] hidBuffer = new byte[64];
-			bool retVal = SendRequest((byte)220, (byte)(activated ? 1 : 0), 0, 0, 0, ref hidBuffer, 0);
+			bool retVal = SendRequest(220, (byte)(activated ? 1 : 0), 0, 0, 0, ref hidBuffer, 0);
 			return retVal;
 		}
 
