@@ -672,12 +672,12 @@ namespace PoKeysDevice_DLL
 
             for (byte i = 0; i < count; i += 2)
             {
-                byte numToRead = 2;
-                if ((i + 2) > count) numToRead = (byte)(count - i);
+                byte numToWrite = 2;
+                if ((i + 2) > count) numToWrite = (byte)(count - i);
                 // An odd last item is written alone through the single-item call, and the result
                 // of that call is returned.
-                if (numToRead == 1) return DashboardItemSet(ref dashItems[i], (byte)(i + itemID));
-                if (numToRead == 0) return result;
+                if (numToWrite == 1) return DashboardItemSet(ref dashItems[i], (byte)(i + itemID));
+                if (numToWrite == 0) return result;
 
                 IOarray[8] = dashItems[i].Source;
                 IOarray[9] = dashItems[i].SourceParam;
