@@ -25,27 +25,27 @@ namespace PoKeysDevice_DLL
 		virtual public bool GetJoystickTriggeredMapping(ref bool[] triggeredMappingEnabled, 
 			ref byte[] axesMapping, ref byte[] buttonsMappingDown, ref byte[] buttonsMappingUp, ref byte[] HATpins)
 		{
-			byte[] outReport = new byte[64];
-			bool result;
 			byte[] inReport = new byte[64];
-			result = SendRequestEx(96, 1, 0, 0, 0, ref inReport, ref outReport);
+			bool result;
+			byte[] outReport = new byte[64];
+			result = SendRequestEx(96, 1, 0, 0, 0, ref outReport, ref inReport);
 			// The reply layout is 6 axis bytes at 0..5, 32 button bytes at 6..37 and 4 HAT bytes
 			// at 38..41.
 			for (int i = 0; i < 6; i++)
 			{
-				axesMapping[i] = outReport[i];
+				axesMapping[i] = inReport[i];
 			}
 			for (int i = 0; i < 32; i++)
 			{
 				// A value of 255 marks an unmapped button. It is reported as mapping 0 with the
 				// trigger disabled, not as 127 plus a flag.
-				if (outReport[6 + i] != 255)
+				if (inReport[6 + i] != 255)
 				{
 					// Bit 7 of each button byte is the trigger-enable flag and the low 7 bits are
 					// the button mapping. For example, 0x85 gives button 5 with its trigger
 					// enabled.
-					buttonsMappingDown[i] = (byte)(outReport[6 + i] & 0x7F);
-					triggeredMappingEnabled[i] = (outReport[6 + i] & 0x80) > 0;
+					buttonsMappingDown[i] = (byte)(inReport[6 + i] & 0x7F);
+					triggeredMappingEnabled[i] = (inReport[6 + i] & 0x80) > 0;
 				}
 				else
 				{
@@ -56,17 +56,17 @@ namespace PoKeysDevice_DLL
 			for (int i = 0; i < 4; i++)
 			{
 				// The HAT pins must be copied here, before the second request below reuses
-				// outReport and overwrites it.
-				HATpins[i] = outReport[38 + i];
+				// inReport and overwrites it.
+				HATpins[i] = inReport[38 + i];
 			}
 			// The second request runs only if the first succeeded, because && short-circuits. If
 			// the first fails, buttonsMappingUp is filled from the stale first reply.
-			result = result && SendRequestEx(97, 1, 0, 0, 0, ref inReport, ref outReport);
+			result = result && SendRequestEx(97, 1, 0, 0, 0, ref outReport, ref inReport);
 			for (int i = 0; i < 32; i++)
 			{
 				// Released-button mappings are copied raw, with no 255 check and no bit 7 masking,
 				// unlike the pressed-button mappings.
-				buttonsMappingUp[i] = (byte)(outReport[6 + i]);
+				buttonsMappingUp[i] = inReport[6 + i];
 			}
 			return result;
 		}
@@ -95,40 +95,40 @@ namespace PoKeysDevice_DLL
 			ref byte[] mappingHighType, ref byte[] mappingHighKeyCode, ref byte[] mappingHighModifier, ref byte[] mappingHighDelay, ref byte[] mappingHighMinRate, ref byte[] mappingHighMaxRate,
 			ref byte[] LowMargin1, ref byte[] LowMargin2, ref byte[] HighMargin1, ref byte[] HighMargin2)
 		{
-			byte[] outReport = new byte[64];
-			bool result;
 			byte[] inReport = new byte[64];
+			bool result;
+			byte[] outReport = new byte[64];
 			for (int i = 0; i < 6; i++)
 			{
-				inReport[i] = mappingLowType[i];
-				inReport[6 + i] = mappingLowKeyCode[i];
-				inReport[12 + i] = mappingLowModifier[i];
-				inReport[18 + i] = mappingLowDelay[i];
-				inReport[24 + i] = mappingLowMinRate[i];
-				inReport[30 + i] = mappingLowMaxRate[i];
+				outReport[i] = mappingLowType[i];
+				outReport[6 + i] = mappingLowKeyCode[i];
+				outReport[12 + i] = mappingLowModifier[i];
+				outReport[18 + i] = mappingLowDelay[i];
+				outReport[24 + i] = mappingLowMinRate[i];
+				outReport[30 + i] = mappingLowMaxRate[i];
 			}
-			// inReport is reused across the three pages, and each loop overwrites only the bytes
+			// outReport is reused across the three pages, and each loop overwrites only the bytes
 			// it lays out.
-			result = SendRequestEx(106, 10, 0, 0, 0, ref inReport, ref outReport);
+			result = SendRequestEx(106, 10, 0, 0, 0, ref outReport, ref inReport);
 			for (int i = 0; i < 6; i++)
 			{
-				inReport[i] = mappingHighType[i];
-				inReport[6 + i] = mappingHighKeyCode[i];
-				inReport[12 + i] = mappingHighModifier[i];
-				inReport[18 + i] = mappingHighDelay[i];
-				inReport[24 + i] = mappingHighMinRate[i];
-				inReport[30 + i] = mappingHighMaxRate[i];
+				outReport[i] = mappingHighType[i];
+				outReport[6 + i] = mappingHighKeyCode[i];
+				outReport[12 + i] = mappingHighModifier[i];
+				outReport[18 + i] = mappingHighDelay[i];
+				outReport[24 + i] = mappingHighMinRate[i];
+				outReport[30 + i] = mappingHighMaxRate[i];
 			}
-			result = result && SendRequestEx(106, 11, 0, 0, 0, ref inReport, ref outReport);
+			result = result && SendRequestEx(106, 11, 0, 0, 0, ref outReport, ref inReport);
 			for (int i = 0; i < 6; i++)
 			{
-				inReport[i] = LowMargin1[i];
-				inReport[6 + i] = LowMargin2[i];
-				inReport[12 + i] = HighMargin1[i];
-				inReport[18 + i] = HighMargin2[i];
+				outReport[i] = LowMargin1[i];
+				outReport[6 + i] = LowMargin2[i];
+				outReport[12 + i] = HighMargin1[i];
+				outReport[18 + i] = HighMargin2[i];
 			}
 			// Margin bytes go at offsets 0, 6, 12 and 18, six per axis.
-			result = result && SendRequestEx(106, 12, 0, 0, 0, ref inReport, ref outReport);
+			result = result && SendRequestEx(106, 12, 0, 0, 0, ref outReport, ref inReport);
 			return result;
 		}
 
@@ -156,38 +156,38 @@ namespace PoKeysDevice_DLL
 			ref byte[] mappingHighType, ref byte[] mappingHighKeyCode, ref byte[] mappingHighModifier, ref byte[] mappingHighDelay, ref byte[] mappingHighMinRate, ref byte[] mappingHighMaxRate,
 			ref byte[] LowMargin1, ref byte[] LowMargin2, ref byte[] HighMargin1, ref byte[] HighMargin2)
 		{
-			byte[] outReport = new byte[64];
-			bool result;
 			byte[] inReport = new byte[64];
+			bool result;
+			byte[] outReport = new byte[64];
 			// The three pages 0, 1 and 2 hold the low mapping, the high mapping and the margins.
 			// Writing uses pages 10, 11 and 12 with the same layout.
-			result = SendRequestEx(106, 0, 0, 0, 0, ref inReport, ref outReport);
+			result = SendRequestEx(106, 0, 0, 0, 0, ref outReport, ref inReport);
 			for (int i = 0; i < 6; i++)
 			{
-				mappingLowType[i] = outReport[i];
-				mappingLowKeyCode[i] = outReport[6 + i];
-				mappingLowModifier[i] = outReport[12 + i];
-				mappingLowDelay[i] = outReport[18 + i];
-				mappingLowMinRate[i] = outReport[24 + i];
-				mappingLowMaxRate[i] = outReport[30 + i];
+				mappingLowType[i] = inReport[i];
+				mappingLowKeyCode[i] = inReport[6 + i];
+				mappingLowModifier[i] = inReport[12 + i];
+				mappingLowDelay[i] = inReport[18 + i];
+				mappingLowMinRate[i] = inReport[24 + i];
+				mappingLowMaxRate[i] = inReport[30 + i];
 			}
-			result = result && SendRequestEx(106, 1, 0, 0, 0, ref inReport, ref outReport);
+			result = result && SendRequestEx(106, 1, 0, 0, 0, ref outReport, ref inReport);
 			for (int i = 0; i < 6; i++)
 			{
-				mappingHighType[i] = outReport[0 + i];
-				mappingHighKeyCode[i] = outReport[6 + i];
-				mappingHighModifier[i] = outReport[12 + i];
-				mappingHighDelay[i] = outReport[18 + i];
-				mappingHighMinRate[i] = outReport[24 + i];
-				mappingHighMaxRate[i] = outReport[30 + i];
+				mappingHighType[i] = inReport[0 + i];
+				mappingHighKeyCode[i] = inReport[6 + i];
+				mappingHighModifier[i] = inReport[12 + i];
+				mappingHighDelay[i] = inReport[18 + i];
+				mappingHighMinRate[i] = inReport[24 + i];
+				mappingHighMaxRate[i] = inReport[30 + i];
 			}
-			result = result && SendRequestEx(106, 2, 0, 0, 0, ref inReport, ref outReport);
+			result = result && SendRequestEx(106, 2, 0, 0, 0, ref outReport, ref inReport);
 			for (int i = 0; i < 6; i++)
 			{
-				LowMargin1[i] = outReport[0 + i];
-				LowMargin2[i] = outReport[6 + i];
-				HighMargin1[i] = outReport[12 + i];
-				HighMargin2[i] = outReport[18 + i];
+				LowMargin1[i] = inReport[0 + i];
+				LowMargin2[i] = inReport[6 + i];
+				HighMargin1[i] = inReport[12 + i];
+				HighMargin2[i] = inReport[18 + i];
 			}
 			return result;
 		}
@@ -199,24 +199,24 @@ namespace PoKeysDevice_DLL
         ///<returns>operation success</returns>
         virtual public bool StartBootLoader()
 		{
-			byte[] inReport = new byte[64];
-			inReport[0] = 0xBB;
-			inReport[1] = 0x75;
-			inReport[2] = 0x11;
-			inReport[3] = 0x55;
-			inReport[4] = 0xAA;
-			inReport[5] = 0x00;
+			byte[] outReport = new byte[64];
+			outReport[0] = 0xBB;
+			outReport[1] = 0x75;
+			outReport[2] = 0x11;
+			outReport[3] = 0x55;
+			outReport[4] = 0xAA;
+			outReport[5] = 0x00;
 			// RequestID is incremented before it is stored, so every frame carries a new ID. It
 			// wraps from 255 to 0.
-			inReport[6] = ++RequestID;
-			inReport[7] = 0x00;
+			outReport[6] = ++RequestID;
+			outReport[7] = 0x00;
 			// Byte 7 is zeroed first so the checksum is computed with a known placeholder in that
 			// slot, then replaced by the result.
-			inReport[7] = CalculateChecksum(ref inReport);
+			outReport[7] = CalculateChecksum(ref outReport);
 			// Network devices use the Ethernet send path and all other connection types use the
 			// USB report path.
-			if (ConnectionType == ePoKeysDeviceConnectionType.NetworkDevice) SendEthReportEx(ref inReport);
-			else SendReport(ref inReport);
+			if (ConnectionType == ePoKeysDeviceConnectionType.NetworkDevice) SendEthReportEx(ref outReport);
+			else SendReport(ref outReport);
 			// No reply is read after the bootloader start frame, so this returns true whether or
 			// not the device reacted.
 			return true;
@@ -624,14 +624,14 @@ namespace PoKeysDevice_DLL
 			// At least 7 entries are required. Every entry of a longer array is also filled, two
 			// bytes each from the reply.
 			if (values.Length < 7) return false;
-			byte[] outReport = new byte[64];
-			bool result;
 			byte[] inReport = new byte[64];
-			result = SendRequestEx(58, 1, 0, 0, 0, ref inReport, ref outReport);
+			bool result;
+			byte[] outReport = new byte[64];
+			result = SendRequestEx(58, 1, 0, 0, 0, ref outReport, ref inReport);
 			for (int i = 0; i < values.Length; i++)
 			{
 				// Each value is big-endian. For example, bytes 0x0F and 0xFF give 4095.
-				values[i] = (256 * outReport[i * 2]) + outReport[i * 2 + 1];
+				values[i] = (256 * inReport[i * 2]) + inReport[i * 2 + 1];
 			}
 			return result;
 		}
@@ -1070,7 +1070,7 @@ namespace PoKeysDevice_DLL
 				// The name is padded with spaces to 7 characters and longer names are cut at 7.
 				// Each char keeps only its low 8 bits when sent.
 				if (i > (newname.Length - 1)) nameChars[i] = ' ';
-				else nameChars[i] = (char)newname[i];
+				else nameChars[i] = newname[i];
 			}
 			// The name goes in four requests with sub-index 0..3, two characters each except the
 			// last, which carries one.
@@ -1367,8 +1367,8 @@ namespace PoKeysDevice_DLL
 		virtual public bool GetDebugValueEx(byte valueIndex, ref byte[] value)
 		{
 			bool result;
-			byte[] inReport = new byte[64];
-			result = SendRequestEx(0xBB, valueIndex, 0, 0, 0, ref inReport, ref value);
+			byte[] outReport = new byte[64];
+			result = SendRequestEx(0xBB, valueIndex, 0, 0, 0, ref outReport, ref value);
 			return result;
 		}
 
@@ -1461,15 +1461,15 @@ namespace PoKeysDevice_DLL
             bool result;
             byte[] outReport = new byte[64];
             byte[] inReport = new byte[56];
-            byte[] inReport1 = new byte[56];
+            byte[] optionsReport = new byte[56];
             result = SendRequestEx(0xC0, 0, 0, 0, 0, ref outReport, ref inReport);
             // The second argument 1 selects the page with the additional pin options. It is
             // requested only if the first page succeeded.
-            result = result && SendRequestEx(0xC0, 0, 1, 0, 0, ref outReport, ref inReport1);
+            result = result && SendRequestEx(0xC0, 0, 1, 0, 0, ref outReport, ref optionsReport);
             Array.Copy(inReport, pinConfiguration, inReport.Length);
             // Both arrays are copied even after a failure, so they may hold zeros from the fresh
             // buffers.
-            Array.Copy(inReport1, additionalPinOptions, inReport1.Length);
+            Array.Copy(optionsReport, additionalPinOptions, optionsReport.Length);
             return result;
         }
 
