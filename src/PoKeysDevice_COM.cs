@@ -41,8 +41,8 @@ namespace PoKeysDevice_DLL
         /// </summary>
         public virtual bool COM_ExecuteInner(ref sPoKeysDeviceStatus devStat, ePoKeysDLLOperations command)
         {
-            byte[] b1 = new byte[64];
-            byte[] b2 = new byte[64];
+            byte[] lcdLine = new byte[64];
+            byte[] lcdReply = new byte[64];
             bool result = true;
 
             int i;
@@ -498,11 +498,11 @@ namespace PoKeysDevice_DLL
                         if (devStat.LCD.cols > 24) { devStat.LCD.cols = 24; }
                         for (i = 0; i < devStat.LCD.cols; i++)
                         {
-                            // b1 is shared by all four lines and never cleared, so a shorter line
+                            // lcdLine is shared by all four lines and never cleared, so a shorter line
                             // after a longer one carries the tail bytes of the earlier line.
-                            b1[i] = devStat.LCD.line1[i];
+                            lcdLine[i] = devStat.LCD.line1[i];
                         }
-                        SendRequestEx(209, 133, 1, 0, 0, ref b1, ref b2);
+                        SendRequestEx(209, 133, 1, 0, 0, ref lcdLine, ref lcdReply);
                         devStat.LCD.F_UpdateLine1 = 0;
                     }
                     if (devStat.LCD.F_UpdateLine2 > 0)
@@ -510,9 +510,9 @@ namespace PoKeysDevice_DLL
                         if (devStat.LCD.cols > 24) { devStat.LCD.cols = 24; }
                         for (i = 0; i < devStat.LCD.cols; i++)
                         {
-                            b1[i] = devStat.LCD.line2[i];
+                            lcdLine[i] = devStat.LCD.line2[i];
                         }
-                        SendRequestEx(209, 133, 2, 0, 0, ref b1, ref b2);
+                        SendRequestEx(209, 133, 2, 0, 0, ref lcdLine, ref lcdReply);
                         devStat.LCD.F_UpdateLine2 = 0;
                     }
                     if (devStat.LCD.F_UpdateLine3 > 0)
@@ -520,18 +520,18 @@ namespace PoKeysDevice_DLL
                         // Lines 3 and 4 always send 20 bytes, whatever the column count is.
                         for (i = 0; i < 20; i++)
                         {
-                            b1[i] = devStat.LCD.line3[i];
+                            lcdLine[i] = devStat.LCD.line3[i];
                         }
-                        SendRequestEx(209, 133, 3, 0, 0, ref b1, ref b2);
+                        SendRequestEx(209, 133, 3, 0, 0, ref lcdLine, ref lcdReply);
                         devStat.LCD.F_UpdateLine3 = 0;
                     }
                     if (devStat.LCD.F_UpdateLine4 > 0)
                     {
                         for (i = 0; i < 20; i++)
                         {
-                            b1[i] = devStat.LCD.line4[i];
+                            lcdLine[i] = devStat.LCD.line4[i];
                         }
-                        SendRequestEx(209, 133, 4, 0, 0, ref b1, ref b2);
+                        SendRequestEx(209, 133, 4, 0, 0, ref lcdLine, ref lcdReply);
                         devStat.LCD.F_UpdateLine4 = 0;
                     }
                 }
