@@ -214,10 +214,10 @@ namespace PoKeysDevice_DLL
             status.ExceptionData4 = System.BitConverter.ToUInt32(inBuffer, 48);
 
             status.DebugIn = System.BitConverter.ToUInt16(inBuffer, 52);
-            status.DebugAM = (byte)inBuffer[54];
-            status.DebugDT = (byte)inBuffer[55];
-            status.DebugBA = (byte)inBuffer[56];
-            status.DebugBI = (byte)inBuffer[57];
+            status.DebugAM = inBuffer[54];
+            status.DebugDT = inBuffer[55];
+            status.DebugBA = inBuffer[56];
+            status.DebugBI = inBuffer[57];
 
             // The stack sizes are fixed values set here, not read from the reply.
             status.functionStack.stackSize = 128;
@@ -318,7 +318,7 @@ namespace PoKeysDevice_DLL
             byte[] outBuffer = new byte[64];
             bool res;
             //time to communicate - set debug mode
-            res = this.SendRequestExFull(0x82, 0x05, (byte)debugMode, (byte)(breakpoint), (byte)((int)breakpoint >> 8), ref outBuffer, ref inBuffer);
+            res = this.SendRequestExFull(0x82, 0x05, debugMode, (byte)(breakpoint), (byte)((int)breakpoint >> 8), ref outBuffer, ref inBuffer);
             if (res == false) return false;
 
             // This uses the same partial decoding as PoILSetCoreState. The breakpoint was sent low
@@ -378,7 +378,7 @@ namespace PoKeysDevice_DLL
                 addr = (uint)(address + i);
                 outBuffer[0] = (byte)(readSize);
                 //time to communicate - read memory block
-                res = this.SendRequestExFull(0x82, 0x10, (byte)(memoryType), (byte)(addr), (byte)(addr >> 8), ref outBuffer, ref inBuffer);
+                res = this.SendRequestExFull(0x82, 0x10, memoryType, (byte)(addr), (byte)(addr >> 8), ref outBuffer, ref inBuffer);
                 if (res == false) return false;
 
                 for (int j = 0; j < readSize; j++)
@@ -423,7 +423,7 @@ namespace PoKeysDevice_DLL
                 for (int j = 0; j < writeSize; j++)
                     outBuffer[j + 1] = contents[i + j];
                 //time to communicate - write memory block
-                res = this.SendRequestExFull(0x82, 0x15, (byte)(memoryType), (byte)(addr), (byte)(addr >> 8), ref outBuffer, ref inBuffer);
+                res = this.SendRequestExFull(0x82, 0x15, memoryType, (byte)(addr), (byte)(addr >> 8), ref outBuffer, ref inBuffer);
                 if (res == false) return false;
 
             }
@@ -452,7 +452,7 @@ namespace PoKeysDevice_DLL
             // start at i = 256 and add 27, so log must hold at least 283 entries.
             do
             {
-                res = this.SendRequestExFull(0x84, (byte)(0), 0, 0, 0, ref outBuffer, ref inBuffer);
+                res = this.SendRequestExFull(0x84, 0, 0, 0, 0, ref outBuffer, ref inBuffer);
                 if (res == false) return false;
                 byte read = inBuffer[2];
                 // A count above 27 is clamped for copying, but the loop condition still tests the
@@ -563,7 +563,7 @@ namespace PoKeysDevice_DLL
             if (res == false) return false;
             // This uses the same read request as RTC_Get. The DST rule and UTC offset sit at reply
             // bytes 18 and 19.
-            DSTrule = (byte)inBuffer[18];
+            DSTrule = inBuffer[18];
             // The offset byte is signed, so 0xFE reads as -2.
             UTCoffset = ((sbyte)inBuffer[19]);
             return true;
