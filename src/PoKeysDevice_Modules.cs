@@ -21,11 +21,11 @@ namespace PoKeysDevice_DLL
             switch (deviceType)
             {
                 // These models report every pin as restricted, whatever pinID is passed.
-                case 3:
-                case 15:
-                case 16:
+                case (int)eDeviceTypes.PoKeys55_Recovery:
+                case (int)eDeviceTypes.PoKeys56U_recovery:
+                case (int)eDeviceTypes.PoKeys56E_recovery:
                     return ePinCap.pinRestricted;
-                case 32:
+                case (int)eDeviceTypes.PoKeys57CNC:
                     {
                         // Pin numbers in this and most following tables are one-based, so pinID 0
                         // is pin 1. For example, pinID 40 becomes pin 41, which gets analogInput
@@ -100,7 +100,7 @@ namespace PoKeysDevice_DLL
                     }
                 // On this model every listed pin carries pinFunctionFixed, so each one has a
                 // single fixed role.
-                case 45:
+                case (int)eDeviceTypes.PoKeys57Industrial:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -146,7 +146,7 @@ namespace PoKeysDevice_DLL
                     }
                 // This model offers no analog, counter or fixed-function pins. Pins 10 to 13 and
                 // 15 are the only inputs.
-                case 38:
+                case (int)eDeviceTypes.PoKeys57CNCdb25:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -175,7 +175,7 @@ namespace PoKeysDevice_DLL
                                 return ePinCap.pinNotAvailable;
                         }
                     }
-                case 37:
+                case (int)eDeviceTypes.PoPLC57NG:
                     {
                         // This model is indexed by the zero-based pinID directly, unlike most
                         // tables here, which add one first. Any pinID from 12 upward is rejected
@@ -216,7 +216,7 @@ namespace PoKeysDevice_DLL
                     }
                 // Gaps in this table, such as pins 1, 18, 20, 22, 24 and 27, are listed explicitly
                 // as not available. Unlisted pins get the same result from the default case.
-                case 39:
+                case (int)eDeviceTypes.PoKeys57Utest:
                     {
                         int pin = pinID + 1;
 
@@ -293,7 +293,7 @@ namespace PoKeysDevice_DLL
                     }
                 // Fixed-function outputs on this model are pins 2 to 9, 12 to 15, 31 and 32. Pins
                 // 11, 17 to 24 and 29 are the only freely configurable digital pins.
-                case 43:
+                case (int)eDeviceTypes.LiniTesterProgrammer:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -337,8 +337,8 @@ namespace PoKeysDevice_DLL
                         }
                     }
                 // Both device types share one pin table, so any change here affects both models.
-                case 44:
-                case 104:
+                case (int)eDeviceTypes.LiniTesterCalibrator:
+                case (int)eDeviceTypes.LiniTesterCalibratorRGB:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -367,7 +367,7 @@ namespace PoKeysDevice_DLL
                     }
                 // Pins 41 to 47 combine digital I/O with analog input. Pin 54 is a digital pin
                 // that sits outside the usual 1 to 55 layout.
-                case 102:
+                case (int)eDeviceTypes.X15_02_24:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -418,7 +418,7 @@ namespace PoKeysDevice_DLL
                         }
                     }
                 // Only six pins are usable on this model. Pin 41 is analog input only.
-                case 101:
+                case (int)eDeviceTypes.SerialReader:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -441,7 +441,7 @@ namespace PoKeysDevice_DLL
                     }
                 // Every usable pin on this model is fixed-function, and pin 54 is its only input
                 // outside 10 to 13.
-                case 100:
+                case (int)eDeviceTypes.OEM1:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -466,7 +466,7 @@ namespace PoKeysDevice_DLL
                     }
                 // This model has fixed inputs on pins 1 to 4, fixed outputs on pins 5 and 6, and
                 // fixed analog inputs on pins 41 to 43.
-                case 106:
+                case (int)eDeviceTypes.SmartLightGateway:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -489,7 +489,7 @@ namespace PoKeysDevice_DLL
                     }
                 // Fixed-function and free digital pins are interleaved on this model, so a range
                 // cannot be assumed to share one capability set.
-                case 107:
+                case (int)eDeviceTypes.PoRotator:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -559,7 +559,7 @@ namespace PoKeysDevice_DLL
                 // Apart from pins 31 to 38, which are free digital I/O, every listed pin on this
                 // model has a fixed function. Pins 41 to 44 are fixed analog inputs that can also
                 // be read digitally.
-                case 33:
+                case (int)eDeviceTypes.PoKeys57CNCpro4x25:
                     {
                         int pin = pinID + 1;
                         switch (pin)
@@ -608,7 +608,7 @@ namespace PoKeysDevice_DLL
                                 return ePinCap.pinNotAvailable;
                         }
                     }
-                case 50:
+                case (int)eDeviceTypes.PoPLC:
                     {
                         // This model also uses the zero-based pinID. Pins above 27 return
                         // pinRestricted alone, while pins 0 to 27 get capabilities added on top of
@@ -646,7 +646,7 @@ namespace PoKeysDevice_DLL
             // On device type 0, pinID 12 is the only pin in the standard section reported as
             // restricted. The check sits before digitalOutput is added so that this pin returns
             // pinRestricted alone.
-            if (deviceType == 0 && pinID == 12)
+            if (deviceType == (int)eDeviceTypes.PoKeys55v1 && pinID == 12)
             {
                 return ePinCap.pinRestricted;
             }
