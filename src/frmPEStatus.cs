@@ -30,9 +30,9 @@ namespace PoKeysDevice_DLL
             if ((x & 0x80) > 0) x = -(x & 0x3F);
             if ((y & 0x80) > 0) y = -(y & 0x3F);
             if ((z & 0x80) > 0) z = -(z & 0x3F);
-            slots[slotIndex].x = (Int32)x;
-            slots[slotIndex].y = (Int32)y;
-            slots[slotIndex].z = (Int32)z;
+            slots[slotIndex].x = x;
+            slots[slotIndex].y = y;
+            slots[slotIndex].z = z;
             slotIndex++;
             if (slotIndex >= historyLength) slotIndex = 0;
         }
