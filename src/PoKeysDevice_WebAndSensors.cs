@@ -9,30 +9,30 @@ namespace PoKeysDevice_DLL
     public partial class PoKeysDevice : IPoKeysDevice
     {
         /// <summary>
-        /// The reply fields are taken from the response buffer, reserved[0..2], and not from
+        /// The reply fields are taken from the response buffer, response[0..2], and not from
         /// IOarray.
         /// </summary>
         public virtual bool GetWebSettings(ref sPoKeysWebInterface web)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
 
-            result = SendRequestEx(115, 0, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(115, 0, 0, 0, 0, ref IOarray, ref response);
             if (!result) return false;
             if (result)
             {
-                web.disableWebInterface = reserved[0];
-                web.allowAnonymousAccess = reserved[1];
-                web.allowOutputToggling = reserved[2];
+                web.disableWebInterface = response[0];
+                web.allowAnonymousAccess = response[1];
+                web.allowOutputToggling = response[2];
             }
             return result;
         }
 
         public virtual bool SetWebSettings(ref sPoKeysWebInterface web)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             IOarray[0] = web.disableWebInterface;
@@ -42,13 +42,13 @@ namespace PoKeysDevice_DLL
             bool result;
 
             // The second parameter 128 selects a write; GetWebSettings sends 0 for a read.
-            result = SendRequestEx(115, 128, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(115, 128, 0, 0, 0, ref IOarray, ref response);
             return result;
         }
 
         public virtual string GetAllSensorValuesString()
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
             // The array holds 28 slots because two replies of 14 values each are decoded. Only the
             // first 27 go into the string.
@@ -57,16 +57,16 @@ namespace PoKeysDevice_DLL
             bool result;
             string returnValue = "";
 
-            result = SendRequestEx(116, 0, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(116, 0, 0, 0, 0, ref IOarray, ref response);
             if (!result) return "";
 
             // Each value is read big-endian. For example, the bytes 00 00 01 02 give 258.
-            for (int i = 0; i < 14; i++) values[i] = (reserved[i * 4] << 24) + (reserved[1 + i * 4] << 16) + (reserved[2 + i * 4] << 8) + reserved[3 + i * 4];
+            for (int i = 0; i < 14; i++) values[i] = (response[i * 4] << 24) + (response[1 + i * 4] << 16) + (response[2 + i * 4] << 8) + response[3 + i * 4];
 
-            result = SendRequestEx(116, 1, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(116, 1, 0, 0, 0, ref IOarray, ref response);
             if (!result) return "";
 
-            for (int i = 0; i < 14; i++) values[i + 14] = (reserved[0 + i * 4] << 24) + (reserved[1 + i * 4] << 16) + (reserved[2 + i * 4] << 8) + reserved[3 + i * 4];
+            for (int i = 0; i < 14; i++) values[i + 14] = (response[0 + i * 4] << 24) + (response[1 + i * 4] << 16) + (response[2 + i * 4] << 8) + response[3 + i * 4];
 
             // build return string
             for (int i = 0; i < 27; i++)
@@ -115,7 +115,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool GetAllSensorValues(ref sPoTLogDevice logDevice)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -124,21 +124,21 @@ namespace PoKeysDevice_DLL
             // entries.
             if (logDevice.sensors1Wire == null) logDevice.sensors1Wire = new s1wireSensor[27];
 
-            result = SendRequestEx(116, 0, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(116, 0, 0, 0, 0, ref IOarray, ref response);
             if (!result) return false;
 
             for (int i = 0; i < 14; i++)
             {
-                logDevice.sensors1Wire[i].sensorValue = (reserved[i * 4] << 24) + (reserved[1 + i * 4] << 16) + (reserved[2 + i * 4] << 8) + reserved[3 + i * 4];
+                logDevice.sensors1Wire[i].sensorValue = (response[i * 4] << 24) + (response[1 + i * 4] << 16) + (response[2 + i * 4] << 8) + response[3 + i * 4];
             }
 
-            result = SendRequestEx(116, 1, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(116, 1, 0, 0, 0, ref IOarray, ref response);
             if (!result) return false;
 
             // The second reply carries 13 values, which fill entries 14 to 26 for 27 in total.
             for (int i = 0; i < 13; i++)
             {
-                logDevice.sensors1Wire[14 + i].sensorValue = (reserved[0 + i * 4] << 24) + (reserved[1 + i * 4] << 16) + (reserved[2 + i * 4] << 8) + reserved[3 + i * 4];
+                logDevice.sensors1Wire[14 + i].sensorValue = (response[0 + i * 4] << 24) + (response[1 + i * 4] << 16) + (response[2 + i * 4] << 8) + response[3 + i * 4];
             }
             return true;
         }
@@ -175,7 +175,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool GetAllSensorIDs(ref sPoTLogDevice logDevice)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -186,7 +186,7 @@ namespace PoKeysDevice_DLL
             // 8-byte IDs, 56 bytes in all, which gives 28 slots. The check below drops slot 27.
             for (int j = 0; j < 4; j++)
             {
-                result = SendRequestEx(116, (byte)(100 + j), 0, 0, 0, ref IOarray, ref reserved);
+                result = SendRequestEx(116, (byte)(100 + j), 0, 0, 0, ref IOarray, ref response);
                 if (!result) return false;
 
                 for (int i = 0; i < 7; i++)
@@ -197,7 +197,7 @@ namespace PoKeysDevice_DLL
                         logDevice.sensors1Wire[sensorNum].sensorID = new byte[8];
                         for (int nID = 0; nID < 8; nID++)
                         {
-                            logDevice.sensors1Wire[sensorNum].sensorID[nID] = reserved[i * 8 + nID];
+                            logDevice.sensors1Wire[sensorNum].sensorID[nID] = response[i * 8 + nID];
                         }
                     }
                 }
@@ -208,7 +208,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool GetSensorSetup(ref sPoKeysSensor sensor, byte sensorID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -217,23 +217,23 @@ namespace PoKeysDevice_DLL
             // here.
             if ((sensorID & 128) > 0) return false;
 
-            result = SendRequestExFull(112, sensorID, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestExFull(112, sensorID, 0, 0, 0, ref IOarray, ref response);
             if (!result) return false;
 
             if (result)
             {
-                sensor.failsafeConfiguration = reserved[3];
+                sensor.failsafeConfiguration = response[3];
 
                 // The ID range picks the layout. IDs 27 to 127 succeed but only update
                 // failsafeConfiguration.
                 if (sensorID < 10)
                 {
                     //I2C device
-                    sensor.sensorI2Ctype = reserved[8];
-                    sensor.sensorI2Caddress = reserved[9];
-                    sensor.sensorRefreshPeriod = reserved[10];
+                    sensor.sensorI2Ctype = response[8];
+                    sensor.sensorI2Caddress = response[9];
+                    sensor.sensorRefreshPeriod = response[10];
                     // The value is read big-endian from bytes 19 to 22 for every sensor type.
-                    sensor.sensorValue = (reserved[19] << 24) + (reserved[20] << 16) + (reserved[21] << 8) + reserved[22];
+                    sensor.sensorValue = (response[19] << 24) + (response[20] << 16) + (response[21] << 8) + response[22];
                 }
                 else if (sensorID < 20)
                 {
@@ -241,18 +241,18 @@ namespace PoKeysDevice_DLL
                     sensor.sensor1wire64bitID = new byte[8];
                     for (int i = 0; i < 8; i++)
                     {
-                        sensor.sensor1wire64bitID[i] = reserved[8 + i];
+                        sensor.sensor1wire64bitID[i] = response[8 + i];
                     }
-                    sensor.sensorRefreshPeriod = reserved[16];
-                    sensor.sensorValue = (reserved[19] << 24) + (reserved[20] << 16) + (reserved[21] << 8) + reserved[22];
+                    sensor.sensorRefreshPeriod = response[16];
+                    sensor.sensorValue = (response[19] << 24) + (response[20] << 16) + (response[21] << 8) + response[22];
                 }
                 else if (sensorID < 27)
                 {
                     //Analog input
-                    sensor.sensorAnalogChannel = reserved[8];
-                    sensor.sensorAnalogGain = (reserved[9] << 24) + (reserved[10] << 16) + (reserved[11] << 8) + reserved[12];
-                    sensor.sensorAnalogOffset = (reserved[13] << 24) + (reserved[14] << 16) + (reserved[15] << 8) + reserved[16];
-                    sensor.sensorValue = (reserved[19] << 24) + (reserved[20] << 16) + (reserved[21] << 8) + reserved[22];
+                    sensor.sensorAnalogChannel = response[8];
+                    sensor.sensorAnalogGain = (response[9] << 24) + (response[10] << 16) + (response[11] << 8) + response[12];
+                    sensor.sensorAnalogOffset = (response[13] << 24) + (response[14] << 16) + (response[15] << 8) + response[16];
+                    sensor.sensorValue = (response[19] << 24) + (response[20] << 16) + (response[21] << 8) + response[22];
                 }
 
             }
@@ -261,7 +261,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool SetSensorSetup(ref sPoKeysSensor sensor, byte sensorID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -302,33 +302,33 @@ namespace PoKeysDevice_DLL
 
 
             // The failsafe configuration goes as a request parameter and not in IOarray.
-            result = SendRequestEx(112, (byte)(sensorID | 128), sensor.failsafeConfiguration, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(112, (byte)(sensorID | 128), sensor.failsafeConfiguration, 0, 0, ref IOarray, ref response);
             return result;
         }
 
         public virtual bool EasySensorsSetupGet(ref sPoKeysEasySensor sensor, byte sensorID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
 
             // The third parameter is the number of sensors, here 1. Each sensor record is 12 bytes
             // starting at offset 8.
-            result = SendRequestExFull2(118, sensorID, 1, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestExFull2(118, sensorID, 1, 0, 0, ref IOarray, ref response);
             if (!result) return false;
 
             if (result)
             {
-                sensor.sensorType = reserved[8];
-                sensor.sensorReadingID = reserved[9];
-                sensor.sensorRefreshPeriod = reserved[10];
-                sensor.sensorFailsafeConfig = reserved[11];
+                sensor.sensorType = response[8];
+                sensor.sensorReadingID = response[9];
+                sensor.sensorRefreshPeriod = response[10];
+                sensor.sensorFailsafeConfig = response[11];
                 sensor.sensorID = new byte[8];
                 sensor.sensorValue = 0;
                 sensor.sensorConfigurationSaved = 1;
                 sensor.sensorValueRead = 0;
-                Array.Copy(reserved, 12, sensor.sensorID, 0, 8);
+                Array.Copy(response, 12, sensor.sensorID, 0, 8);
             }
 
             return result;
@@ -336,12 +336,12 @@ namespace PoKeysDevice_DLL
 
         public virtual bool EasySensorsValueGet(ref sPoKeysEasySensor sensor, byte sensorID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
 
-            result = SendRequestExFull2(119, sensorID, 1, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestExFull2(119, sensorID, 1, 0, 0, ref IOarray, ref response);
             if (!result) return false;
             
             if (result)
@@ -349,9 +349,9 @@ namespace PoKeysDevice_DLL
                 // BitConverter uses the byte order of the host, which is little-endian on x86 and
                 // x64 Windows. This differs from the big-endian decoding used for the 1-wire
                 // values above.
-                sensor.sensorValue = BitConverter.ToInt32(reserved, 8);
+                sensor.sensorValue = BitConverter.ToInt32(response, 8);
                 // For a single sensor, the OK status is bit 0 of byte 4.
-                sensor.sensorOKstatus = (byte)(reserved[4] & 0x01);
+                sensor.sensorOKstatus = (byte)(response[4] & 0x01);
                 sensor.sensorValueRead = 1;
             }
 
@@ -360,7 +360,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool EasySensorsSetupSet(ref sPoKeysEasySensor sensor, byte sensorID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -372,7 +372,7 @@ namespace PoKeysDevice_DLL
             // sensorID must not be null and must fit in IOarray starting at offset 12.
             sensor.sensorID.CopyTo(IOarray, 12);
 
-            result = SendRequestExFull2(118, sensorID, 1, 1, 0, ref IOarray, ref reserved);
+            result = SendRequestExFull2(118, sensorID, 1, 1, 0, ref IOarray, ref response);
             if (!result) return false;
             sensor.sensorConfigurationSaved = 1;
 
@@ -381,7 +381,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool EasySensorsSetupGet(ref sPoKeysEasySensor[] sensorsList, int index, int count)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
             bool result = true;
 
@@ -394,21 +394,21 @@ namespace PoKeysDevice_DLL
                 numToRead = 4;
                 if ((i + 4) > count) numToRead = (byte)(count - i);
 
-                result = SendRequestExFull2(118, i, numToRead, 0, 0, ref IOarray, ref reserved);
+                result = SendRequestExFull2(118, i, numToRead, 0, 0, ref IOarray, ref response);
                 if (!result) return false;
 
                 if (result)
                 {
                     for (int j = 0; j < numToRead; j++)
                     {
-                        sensorsList[i+j].sensorType = reserved[8 + j * 12];
-                        sensorsList[i+j].sensorReadingID = reserved[9 + j * 12];
-                        sensorsList[i+j].sensorRefreshPeriod = reserved[10 + j * 12];
-                        sensorsList[i+j].sensorFailsafeConfig = reserved[11 + j * 12];
+                        sensorsList[i+j].sensorType = response[8 + j * 12];
+                        sensorsList[i+j].sensorReadingID = response[9 + j * 12];
+                        sensorsList[i+j].sensorRefreshPeriod = response[10 + j * 12];
+                        sensorsList[i+j].sensorFailsafeConfig = response[11 + j * 12];
                         sensorsList[i + j].sensorID = new byte[8];
                         sensorsList[i + j].sensorConfigurationSaved = 1;
                         sensorsList[i + j].sensorValueRead = 0;
-                        Array.Copy(reserved, 12 + j * 12, sensorsList[i + j].sensorID, 0, 8);
+                        Array.Copy(response, 12 + j * 12, sensorsList[i + j].sensorID, 0, 8);
                     }
                 }
             }
@@ -417,7 +417,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool EasySensorsValueGet(ref sPoKeysEasySensor[] sensorsList, int index, int count)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
             bool result = true;
 
@@ -429,7 +429,7 @@ namespace PoKeysDevice_DLL
                 numToRead = 13;
                 if ((i + 13) > count) numToRead = (byte)(count - i);
 
-                result = SendRequestExFull2(119, i, numToRead, 0, 0, ref IOarray, ref reserved);
+                result = SendRequestExFull2(119, i, numToRead, 0, 0, ref IOarray, ref response);
                 if (!result) return false;
 
                 if (result)
@@ -437,10 +437,10 @@ namespace PoKeysDevice_DLL
                     for (int j = 0; j < numToRead; j++)
                     {
                         sensorsList[i + j].sensorValueRead = 1;
-                        sensorsList[i + j].sensorValue = BitConverter.ToInt32(reserved, 8 + j * 4);
+                        sensorsList[i + j].sensorValue = BitConverter.ToInt32(response, 8 + j * 4);
                         // The OK flags are packed one bit per sensor starting at byte 4. For
                         // example, j = 9 reads bit 1 of byte 5.
-                        sensorsList[i + j].sensorOKstatus = (byte)((reserved[4+j/8] >> (j%8)) & 0x01);
+                        sensorsList[i + j].sensorOKstatus = (byte)((response[4+j/8] >> (j%8)) & 0x01);
                     }
                 }
             }
@@ -449,21 +449,21 @@ namespace PoKeysDevice_DLL
 
         public virtual int COM_EasySensorValueGet(int sensorID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result = true;
-            result = SendRequestExFull2(119, (byte)sensorID, 1, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestExFull2(119, (byte)sensorID, 1, 0, 0, ref IOarray, ref response);
             // A failed read returns 0, which cannot be told apart from a real reading of 0.
             if (!result) return 0;
 
-            if (result) return BitConverter.ToInt32(reserved, 8);
+            if (result) return BitConverter.ToInt32(response, 8);
             return 0;
         }
 
         public virtual bool EasySensorsSetupSet(ref sPoKeysEasySensor[] sensorsList, int index, int count)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
             bool result = true;
 
@@ -486,7 +486,7 @@ namespace PoKeysDevice_DLL
                     sensorsList[i+j].sensorConfigurationSaved = 1;
                     sensorsList[i + j].sensorValueRead = 0;
                 }
-                result = SendRequestExFull2(118, i, numToWrite, 1, 0, ref IOarray, ref reserved);
+                result = SendRequestExFull2(118, i, numToWrite, 1, 0, ref IOarray, ref response);
                 if (!result) return false;
             }
             return result;
@@ -494,23 +494,23 @@ namespace PoKeysDevice_DLL
 
         public virtual bool CustomUnitGet(ref sPoKeysCustomSensorUnit unit, byte unitID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
 
             // Parameter 128 selects the custom unit table, the third parameter 0 means read, and
-            // unitID goes in the fourth. A nonzero reserved[3] from the device counts as failure.
-            result = SendRequestExFull2(120, 128, 0, unitID, 0, ref IOarray, ref reserved);
+            // unitID goes in the fourth. A nonzero response[3] from the device counts as failure.
+            result = SendRequestExFull2(120, 128, 0, unitID, 0, ref IOarray, ref response);
             if (!result) return false;
-            if (reserved[3] != 0) result = false;
+            if (response[3] != 0) result = false;
 
             if (result)
             {
                 unit.simpleText = new byte[8];
                 unit.HTMLcode = new byte[32];
-                Array.Copy(reserved, 8, unit.HTMLcode, 0, 32);
-                Array.Copy(reserved, 40, unit.simpleText, 0, 8);
+                Array.Copy(response, 8, unit.HTMLcode, 0, 32);
+                Array.Copy(response, 40, unit.simpleText, 0, 8);
             }
 
             return result;
@@ -518,7 +518,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool CustomUnitSet(ref sPoKeysCustomSensorUnit unit, byte unitID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -528,9 +528,9 @@ namespace PoKeysDevice_DLL
             unit.simpleText.CopyTo(IOarray, 40);
 
             // The third parameter 16 marks a write; CustomUnitGet sends 0.
-            result = SendRequestExFull2(120, 128, 16, unitID, 0, ref IOarray, ref reserved);
+            result = SendRequestExFull2(120, 128, 16, unitID, 0, ref IOarray, ref response);
             if (!result) return false;
-            if (reserved[3] != 0) result = false;
+            if (response[3] != 0) result = false;
 
             return result;
         }
@@ -561,29 +561,29 @@ namespace PoKeysDevice_DLL
 
         public virtual bool DashboardItemGet(ref sPoKeysDashboardItemEx dashItem, byte itemID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
 
             // The fourth parameter is the item ID and the fifth is the number of items, here 1.
             // The third parameter is 0 for a read and 16 for a write.
-            result = SendRequestExFull2(120, 0, 0, itemID, 1, ref IOarray, ref reserved);
+            result = SendRequestExFull2(120, 0, 0, itemID, 1, ref IOarray, ref response);
             if (!result) return false;
 
             if (result)
             {
-                dashItem.Source = reserved[8];
-                dashItem.SourceParam = reserved[9];
-                dashItem.DisplayType = reserved[10];
-                dashItem.Unit = reserved[11];
-                dashItem.DisplayParam1 = reserved[12];
-                dashItem.DisplayParam2 = reserved[13];
-                dashItem.AccessRights = reserved[14];
+                dashItem.Source = response[8];
+                dashItem.SourceParam = response[9];
+                dashItem.DisplayType = response[10];
+                dashItem.Unit = response[11];
+                dashItem.DisplayParam1 = response[12];
+                dashItem.DisplayParam2 = response[13];
+                dashItem.AccessRights = response[14];
                 dashItem.Label = new byte[13];
-                Array.Copy(reserved, 15, dashItem.Label, 0, 13);
-                dashItem.MinValue = BitConverter.ToInt32(reserved, 28);
-                dashItem.MaxValue = BitConverter.ToInt32(reserved, 32);
+                Array.Copy(response, 15, dashItem.Label, 0, 13);
+                dashItem.MinValue = BitConverter.ToInt32(response, 28);
+                dashItem.MaxValue = BitConverter.ToInt32(response, 32);
             }
 
             return result;
@@ -591,7 +591,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool DashboardItemSet(ref sPoKeysDashboardItemEx dashItem, byte itemID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -607,7 +607,7 @@ namespace PoKeysDevice_DLL
             BitConverter.GetBytes(dashItem.MinValue).CopyTo(IOarray, 28);
             BitConverter.GetBytes(dashItem.MaxValue).CopyTo(IOarray, 32);
 
-            result = SendRequestExFull2(120, 0, 16, itemID, 1, ref IOarray, ref reserved);
+            result = SendRequestExFull2(120, 0, 16, itemID, 1, ref IOarray, ref response);
             if (!result) return false;
 
             return result;
@@ -615,7 +615,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool DashboardItemGet(ref sPoKeysDashboardItemEx[] dashItems, byte itemID, int count)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
             bool result = true;
 
@@ -629,35 +629,35 @@ namespace PoKeysDevice_DLL
                 if (numToRead == 1) return DashboardItemGet(ref dashItems[i], (byte)(i + itemID));
                 if (numToRead == 0) return result;
 
-                result = SendRequestExFull2(120, 0, 0, (byte)(itemID + i), 2, ref IOarray, ref reserved);
+                result = SendRequestExFull2(120, 0, 0, (byte)(itemID + i), 2, ref IOarray, ref response);
                 if (!result) return false;
 
                 if (result)
                 {
 
-                    dashItems[i].Source = reserved[8];
-                    dashItems[i].SourceParam = reserved[9];
-                    dashItems[i].DisplayType = reserved[10];
-                    dashItems[i].Unit = reserved[11];
-                    dashItems[i].DisplayParam1 = reserved[12];
-                    dashItems[i].DisplayParam2 = reserved[13];
-                    dashItems[i].AccessRights = reserved[14];
+                    dashItems[i].Source = response[8];
+                    dashItems[i].SourceParam = response[9];
+                    dashItems[i].DisplayType = response[10];
+                    dashItems[i].Unit = response[11];
+                    dashItems[i].DisplayParam1 = response[12];
+                    dashItems[i].DisplayParam2 = response[13];
+                    dashItems[i].AccessRights = response[14];
                     dashItems[i].Label = new byte[13];
-                    Array.Copy(reserved, 15, dashItems[i].Label, 0, 13);
-                    dashItems[i].MinValue = BitConverter.ToInt32(reserved, 28);
-                    dashItems[i].MaxValue = BitConverter.ToInt32(reserved, 32);
+                    Array.Copy(response, 15, dashItems[i].Label, 0, 13);
+                    dashItems[i].MinValue = BitConverter.ToInt32(response, 28);
+                    dashItems[i].MaxValue = BitConverter.ToInt32(response, 32);
 
-                    dashItems[i + 1].Source = reserved[36];
-                    dashItems[i + 1].SourceParam = reserved[37];
-                    dashItems[i + 1].DisplayType = reserved[38];
-                    dashItems[i + 1].Unit = reserved[39];
-                    dashItems[i + 1].DisplayParam1 = reserved[40];
-                    dashItems[i + 1].DisplayParam2 = reserved[41];
-                    dashItems[i + 1].AccessRights = reserved[42];
+                    dashItems[i + 1].Source = response[36];
+                    dashItems[i + 1].SourceParam = response[37];
+                    dashItems[i + 1].DisplayType = response[38];
+                    dashItems[i + 1].Unit = response[39];
+                    dashItems[i + 1].DisplayParam1 = response[40];
+                    dashItems[i + 1].DisplayParam2 = response[41];
+                    dashItems[i + 1].AccessRights = response[42];
                     dashItems[i + 1].Label = new byte[13];
-                    Array.Copy(reserved, 43, dashItems[i + 1].Label, 0, 13);
-                    dashItems[i + 1].MinValue = BitConverter.ToInt32(reserved, 56);
-                    dashItems[i + 1].MaxValue = BitConverter.ToInt32(reserved, 60);
+                    Array.Copy(response, 43, dashItems[i + 1].Label, 0, 13);
+                    dashItems[i + 1].MinValue = BitConverter.ToInt32(response, 56);
+                    dashItems[i + 1].MaxValue = BitConverter.ToInt32(response, 60);
                 }
             }
 
@@ -666,7 +666,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool DashboardItemSet(ref sPoKeysDashboardItemEx[] dashItems, byte itemID, int count)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
             bool result = true;
 
@@ -703,7 +703,7 @@ namespace PoKeysDevice_DLL
 
 
                 // The request starts at itemID + i and carries two 28-byte items.
-                result = SendRequestExFull2(120, 0, 16, (byte)(itemID + i), 2, ref IOarray, ref reserved);
+                result = SendRequestExFull2(120, 0, 16, (byte)(itemID + i), 2, ref IOarray, ref response);
                 if (!result) return false;
             }
 
@@ -712,14 +712,14 @@ namespace PoKeysDevice_DLL
 
         public virtual bool GetWebUserData(ref sPoKeysWebuser user, byte userID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
 
             // Only user slots 0 to 3 are accepted.
             if (userID > 3) return false;
-            result = SendRequestEx(114, userID, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(114, userID, 0, 0, 0, ref IOarray, ref response);
             if (!result) return false;
 
             if (result)
@@ -727,12 +727,12 @@ namespace PoKeysDevice_DLL
                 user.userName = new byte[8];
                 for (int i = 0; i < 8; i++)
                 {
-                    user.userName[i] = reserved[i];
+                    user.userName[i] = response[i];
                 }
                 user.password = new byte[8];
                 for (int i = 0; i < 8; i++)
                 {
-                    user.password[i] = reserved[8 + i];
+                    user.password[i] = response[8 + i];
                 }
             }
             return result;
@@ -740,7 +740,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool SetWebUserData(ref sPoKeysWebuser user, byte userID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -755,21 +755,21 @@ namespace PoKeysDevice_DLL
                 IOarray[8 + i] = user.password[i];
             }
             // Bit 7 on the user ID marks a write.
-            result = SendRequestEx(114, (byte)(userID | 128), 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(114, (byte)(userID | 128), 0, 0, 0, ref IOarray, ref response);
 
             return result;
         }
 
         public virtual bool GetDashboardItem(ref sPoKeysDashboardItem dItem, byte itemID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
 
             // Only item IDs 0 to 15 are accepted, and bit 7 is reserved to mark a write.
             if (itemID > 15) return false;
-            result = SendRequestEx(113, itemID, 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(113, itemID, 0, 0, 0, ref IOarray, ref response);
             if (!result) return false;
 
             if (result)
@@ -777,15 +777,15 @@ namespace PoKeysDevice_DLL
                 dItem.itemLabel = new byte[8];
                 for (int i = 0; i < 8; i++)
                 {
-                    dItem.itemLabel[i] = reserved[i];
+                    dItem.itemLabel[i] = response[i];
                 }
-                dItem.itemType = reserved[8];
-                dItem.sensorID = reserved[9];
-                dItem.displayType = reserved[10];
-                dItem.accessRights = reserved[11];
+                dItem.itemType = response[8];
+                dItem.sensorID = response[9];
+                dItem.displayType = response[10];
+                dItem.accessRights = response[11];
                 // The two bytes are read big-endian and cast to short, so FF FE gives -2.
-                dItem.minValue = (short)((reserved[12] << 8) + reserved[13]);
-                dItem.maxValue = (short)((reserved[14] << 8) + reserved[15]);
+                dItem.minValue = (short)((response[12] << 8) + response[13]);
+                dItem.maxValue = (short)((response[14] << 8) + response[15]);
             }
 
             return result;
@@ -793,7 +793,7 @@ namespace PoKeysDevice_DLL
 
         public virtual bool SetDashboardItem(ref sPoKeysDashboardItem dItem, byte itemID)
         {
-            byte[] reserved = new byte[64];
+            byte[] response = new byte[64];
             byte[] IOarray = new byte[64];
 
             bool result;
@@ -811,7 +811,7 @@ namespace PoKeysDevice_DLL
             IOarray[13] = (byte)(dItem.minValue & 0xFF);
             IOarray[14] = (byte)(dItem.maxValue >> 8);
             IOarray[15] = (byte)(dItem.maxValue & 0xFF);
-            result = SendRequestEx(113, (byte)(itemID | 128), 0, 0, 0, ref IOarray, ref reserved);
+            result = SendRequestEx(113, (byte)(itemID | 128), 0, 0, 0, ref IOarray, ref response);
 
             return result;
         }
