@@ -431,7 +431,7 @@ namespace PoKeysDevice_DLL
             {
                 // Types 0x00, 0x01 and 0x02 drive the LCD through cursor moves and prints. Every
                 // other type gets each line as a raw block through request 209.
-                bool isPR48format = ((GetDeviceType() == 0x00) || (GetDeviceType() == 0x01) || (GetDeviceType() == 0x02));
+                bool isPR48format = ((GetDeviceType() == (int)eDeviceTypes.PoKeys55v1) || (GetDeviceType() == (int)eDeviceTypes.PoKeys55v2) || (GetDeviceType() == (int)eDeviceTypes.PoKeys55v3));
 
                 // first read the LCD information
                 if (devStat.LCD.F_GetConfiguration > 0)

@@ -900,7 +900,7 @@ namespace PoKeysDevice_DLL
 			// Device types 0, 1 and 2 take the full set. The current enable bits and period are
 			// read back first, so that only the duty values change; if that read fails, nothing is
 			// written.
-			if ((GetDeviceType() == 0) || (GetDeviceType() == 1) || (GetDeviceType() == 2))
+			if ((GetDeviceType() == (int)eDeviceTypes.PoKeys55v1) || (GetDeviceType() == (int)eDeviceTypes.PoKeys55v2) || (GetDeviceType() == (int)eDeviceTypes.PoKeys55v3))
 			{
 				bool[] channels = new bool[6];
 				uint period = 0;
